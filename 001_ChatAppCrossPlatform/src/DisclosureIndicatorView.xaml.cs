@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ChatApp.CrossPlatform
+{
+    [XamlFilePath("Views\\DisclosureIndicatorView.xaml")]
+    public partial class DisclosureIndicatorView : ContentView
+    {
+        public DisclosureIndicatorView()
+        {
+            // Loads the arrow from its markup; omitting it leaves an empty view.
+            InitializeComponent();
+        }
+    }
+}
