@@ -19,6 +19,12 @@ namespace ChatApp.CrossPlatform.Shared
 		{
 			string url = "https://chatapi-dev.example/{0}";
 
+			// The setting CHATAPP_API_BASE_URL points the app at another service, e.g. the replacement on this machine.
+			string configuredUrl = Environment.GetEnvironmentVariable("CHATAPP_API_BASE_URL");
+			if (!string.IsNullOrEmpty(configuredUrl))
+			{
+				return configuredUrl;
+			}
 
 			// Chooses between the two hosts by the device's local date, so the phone clock decides
 			// which server is used.
