@@ -306,7 +306,7 @@ namespace ChatApp.CrossPlatform
                             await Navigation.PushModalAsync(new DirectMessageChatPage(mDirectMessageThread, true, false));
                             DependencyService.Register<INativePages>();
                             var mNativePages = DependencyService.Get<INativePages>();
-                            mNativePages.StartActivityInAndroid(mDirectMessageThread.RecipientNames, SharedEnumerations.ChatPage.DirectMessageChat);
+                            mNativePages.StartActivityInAndroid(mDirectMessageThread.RecipientNames, SharedEnumerations.ChatPage.DirectMessage);
                         }
                     }
                 }

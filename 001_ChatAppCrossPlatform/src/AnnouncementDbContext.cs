@@ -6,12 +6,10 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using SQLite;
 using System.Linq.Expressions;
-using ChatApp.CrossPlatform.Shared.Converters;
 using System.Data;
 using ChatApp.CrossPlatform.Integration;
 using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
-using ChatApp.CrossPlatform.Shared.Helpers;
 
 namespace ChatApp.CrossPlatform
 {

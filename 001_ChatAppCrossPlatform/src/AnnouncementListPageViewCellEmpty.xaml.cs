@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ChatApp.CrossPlatform
 {
-    [XamlFilePath("Views\\AnnouncementListPageViewCellEmpty.xaml")]
     public partial class AnnouncementListPageViewCellEmpty : ViewCell
     {
         public AnnouncementListPageViewCellEmpty()

@@ -133,7 +133,7 @@ namespace ChatApp.CrossPlatform
             }
         }
      
-        public void Logout(AlertModel pAlert)
+        public void Logout(AlertModel pAlert = null)
         {
             // Pages are refreshed while IsAuthenticated is still true, before the login page
             // replaces MainPage.

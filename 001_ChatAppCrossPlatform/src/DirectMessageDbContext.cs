@@ -592,6 +592,7 @@ namespace ChatApp.CrossPlatform
                         RoleAuthorityLevel = u.RoleAuthorityLevel,
                         HasDirectMessageThread = u.HasDirectMessageThread,
                         DirectMessageThreadID = u.DirectMessageThreadID,
+                        DirectMessageTargetStatusID = u.DirectMessageTargetStatusID,
                         IsSelectedForNewDirectMessage = u.IsSelectedForNewDirectMessage
                     });
                 }
@@ -625,6 +626,7 @@ namespace ChatApp.CrossPlatform
                         RoleAuthorityLevel = u.RoleAuthorityLevel,
                         HasDirectMessageThread = u.HasDirectMessageThread,
                         DirectMessageThreadID = u.DirectMessageThreadID,
+                        DirectMessageTargetStatusID = u.DirectMessageTargetStatusID,
                         IsSelectedForNewDirectMessage = u.IsSelectedForNewDirectMessage
                     });
                 }

@@ -118,7 +118,7 @@ namespace ChatApp.CrossPlatform
                         // The register call happens on every tap, just before resolving
                         // INativePages.
                         DependencyService.Register<INativePages>();
-                        DependencyService.Get<INativePages>().StartActivityInAndroid(mDirectMessageThread.RecipientNames, SharedEnumerations.ChatPage.ChatPageNotification);
+                        DependencyService.Get<INativePages>().StartActivityInAndroid(mDirectMessageThread.RecipientNames, SharedEnumerations.ChatPage.DirectMessage);
                     }
                 }
             };

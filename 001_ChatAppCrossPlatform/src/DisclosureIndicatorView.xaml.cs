@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ChatApp.CrossPlatform
 {
-    [XamlFilePath("Views\\DisclosureIndicatorView.xaml")]
     public partial class DisclosureIndicatorView : ContentView
     {
         public DisclosureIndicatorView()

@@ -44,7 +44,7 @@ namespace ChatApp.CrossPlatform
         /// <param name="pArgs"></param>
         void NavigateToAnnouncements(object pSender, System.EventArgs e)
         {
-            NavigateUser(AndroidPageNavigation.ANNOUNCEMENTS);
+            NavigateUser(AndroidPageNavigation.Announcements);
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace ChatApp.CrossPlatform
         /// <param name="pArgs"></param>
         void NavigateToGroups(object pSender, System.EventArgs args)
         {
-            NavigateUser(AndroidPageNavigation.GROUPS);
+            NavigateUser(AndroidPageNavigation.Chat);
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace ChatApp.CrossPlatform
         /// <param name="pArgs"></param>
         void NavigateToDirectMessages(object pSender, System.EventArgs args)
         {
-            NavigateUser(AndroidPageNavigation.DIRECT_MESSAGES);
+            NavigateUser(AndroidPageNavigation.DirectMessage);
         }
 
         /// <summary>
@@ -78,15 +78,15 @@ namespace ChatApp.CrossPlatform
             RootPageAndroidDetail mRoot = (RootPageAndroidDetail)Application.Current.MainPage;
             switch (pPage)
             {
-                case AndroidPageNavigation.ANNOUNCEMENTS:
+                case AndroidPageNavigation.Announcements:
                     mRoot.Detail = PageUtility.CreateAnnouncementsPage();
                     break;
 
-                case AndroidPageNavigation.GROUPS:
+                case AndroidPageNavigation.Chat:
                     mRoot.Detail = PageUtility.CreateGroupsPage();
                     break;
 
-                // Catches DIRECT_MESSAGES and any other value not matched above.
+                // Catches DirectMessage and any other value not matched above.
                 default:
                     mRoot.Detail = PageUtility.CreateDirectMessagesPage();
                     break;

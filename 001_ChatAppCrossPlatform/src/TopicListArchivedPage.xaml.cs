@@ -58,7 +58,7 @@ namespace ChatApp.CrossPlatform
                 // The timestamp is set before the refresh call, so a failed refresh still counts
                 // as done until the refresh window passes again.
                 DataRefreshUtility.SetLastRefreshDateTimeToNow(this.DataRefreshIdentifier());
-                await BaseProcessor<TopicProcessor>.Instance.Refresh_GroupTopics(pGroupID: mGroup.GroupID, pTokenID: App.Instance.CurrentUserToken, pTenantID: App.Instance.Tenant.TenantID, pIncludeArchived: true);
+                await BaseProcessor<TopicProcessor>.Instance.Refresh_GroupTopics(pGroupID: mGroup.GroupID, pCurrentUserToken: App.Instance.CurrentUserToken, pTenantID: App.Instance.Tenant.TenantID, pIsArchived: true);
             }
 
             // The archived notice is shown only on Android, and only while
@@ -122,7 +122,7 @@ namespace ChatApp.CrossPlatform
                 // stays until that runs.
                 this.ListView.IsRefreshing = true; 
                 DataRefreshUtility.SetLastRefreshDateTimeToNow(this.DataRefreshIdentifier());
-                await BaseProcessor<TopicProcessor>.Instance.Refresh_GroupTopics(pGroupID: mGroup.GroupID, pTokenID: App.Instance.CurrentUserToken, pTenantID: App.Instance.Tenant.TenantID, pIncludeArchived: true);
+                await BaseProcessor<TopicProcessor>.Instance.Refresh_GroupTopics(pGroupID: mGroup.GroupID, pCurrentUserToken: App.Instance.CurrentUserToken, pTenantID: App.Instance.Tenant.TenantID, pIsArchived: true);
             });
                                       
             this.ListView.ItemTapped += async (object sender, ItemTappedEventArgs e) =>
@@ -139,12 +139,12 @@ namespace ChatApp.CrossPlatform
                     // it modally.
                     if (Device.RuntimePlatform == Device.iOS)
                     {
-                        await this.Navigation.PushAsync(new TopicChatPage(pTopic: mTopic, pIsForArchived: true));
+                        await this.Navigation.PushAsync(new TopicChatPage(pTopic: mTopic, pCameFromArchivedPage: true));
                     }
 
                     else
                     {
-                        await this.Navigation.PushModalAsync(new TopicChatPage(pTopic: mTopic, pIsForArchived: true));
+                        await this.Navigation.PushModalAsync(new TopicChatPage(pTopic: mTopic, pCameFromArchivedPage: true));
 
                         // On Android a native activity is started as well as the modal page, keyed
                         // by the topic name.
@@ -152,7 +152,7 @@ namespace ChatApp.CrossPlatform
                         {
                             DependencyService.Register<INativePages>();
                             var nativePages = DependencyService.Get<INativePages>();
-                            nativePages.StartActivityInAndroid(pTopicName: mTopic.Name, pChatPage: SharedEnumerations.ChatPage.TopicChatPage);
+                            nativePages.StartActivityInAndroid(pTitle: mTopic.Name, pChatPage: SharedEnumerations.ChatPage.Topic);
                         }
                     }
                 }
@@ -176,7 +176,7 @@ namespace ChatApp.CrossPlatform
 
         public async Task ReloadData()
         {
-            List<Topic> mTopics = await BaseProcessor<TopicProcessor>.Instance.Get_GroupTopics(pTenantID: App.Instance.Tenant.TenantID, pGetOnlyArchived: true);
+            List<Topic> mTopics = await BaseProcessor<TopicProcessor>.Instance.Get_GroupTopics(pTenantID: App.Instance.Tenant.TenantID, pIsArchived: true);
 
             if (mTopics != null && mTopics.Count > 0)
             {

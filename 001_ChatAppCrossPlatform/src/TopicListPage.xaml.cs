@@ -155,7 +155,7 @@ namespace ChatApp.CrossPlatform
                     if (Device.RuntimePlatform == Device.Android)
                     {
                         DependencyService.Register<INativePages>();
-                        DependencyService.Get<INativePages>().StartActivityInAndroid(mTopic.Name, SharedEnumerations.ChatPage.MESSAGE_CHAT);
+                        DependencyService.Get<INativePages>().StartActivityInAndroid(mTopic.Name, SharedEnumerations.ChatPage.Topic);
                     }
                 }
             };
@@ -234,7 +234,7 @@ namespace ChatApp.CrossPlatform
                 if (Device.RuntimePlatform == Device.Android)
                 {
                     DependencyService.Register<INativePages>();
-                    DependencyService.Get<INativePages>().StartActivityInAndroid(mTopic.Name, SharedEnumerations.ChatPage.MESSAGE_CHAT);
+                    DependencyService.Get<INativePages>().StartActivityInAndroid(mTopic.Name, SharedEnumerations.ChatPage.Topic);
                 }
             }
         }

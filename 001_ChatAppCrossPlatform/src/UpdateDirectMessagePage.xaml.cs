@@ -136,7 +136,7 @@ namespace ChatApp.CrossPlatform
 
         public async Task ReloadData(bool? pSearchTermIsRequired = null)
         {
-            List<User> mActiveUsers = await DirectMessageProcessor.Instance.Get_DirectMessageTargetsFromSQLite(App.Instance.CurrentUserID, App.Instance.Tenant.TenantID);
+            List<User> mActiveUsers = await DirectMessageProcessor.Instance.Get_DirectMessageTargets(App.Instance.Tenant.TenantID);
             // The current user is filtered out, so selections and comparisons below never include
             // them.
             mActiveUsers = mActiveUsers.Where(x => 
@@ -288,7 +288,7 @@ namespace ChatApp.CrossPlatform
                                 // using the recipient names from the new thread.
                                 DependencyService.Register<INativePages>();
                                 var mNativePages = DependencyService.Get<INativePages>();
-                                mNativePages.StartActivityInAndroid(mDirectMessageThread.RecipientNames, SharedEnumerations.ChatPage.DirectMessageChatPage);
+                                mNativePages.StartActivityInAndroid(mDirectMessageThread.RecipientNames, SharedEnumerations.ChatPage.DirectMessage);
                             }
                         }
                     }

@@ -21,6 +21,14 @@ namespace ChatApp.CrossPlatform.Shared
 		}
 
 		/// <summary>
+		/// The service sends it as User.DirectMessageTargetStatusID; 0 is an active target.
+		/// </summary>
+		public enum DirectMessageTargetStatus
+		{
+			Inactive = 1
+		}
+
+		/// <summary>
 		/// The numbers start at 0 in declaration order; GetGroupTypeText matches on these values,
 		/// so reordering changes the text shown.
 		/// </summary>

@@ -36,6 +36,7 @@ namespace ChatApp.CrossPlatform.Shared
 
 		public bool HasDirectMessageThread { get; set; }
 		public Guid? DirectMessageThreadID { get; set; }
+		public int DirectMessageTargetStatusID { get; set; }
 
 		//NOTE: This is used ONLY for NewDirect Message UI.
 		public bool IsSelectedForNewDirectMessage { get; set; }
