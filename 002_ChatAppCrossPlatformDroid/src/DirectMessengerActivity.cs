@@ -16,7 +16,6 @@ using Com.Stfalcon.Chatkit.Commons;
 using Com.Stfalcon.Chatkit.Messages;
 using Com.Stfalcon.Chatkit.Utils;
 using Java.Lang;
-using Java.Text;
 using Java.Util;
 using static Com.Stfalcon.Chatkit.Messages.MessagesList;
 

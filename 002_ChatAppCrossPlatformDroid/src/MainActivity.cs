@@ -11,7 +11,6 @@ using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Distribute;
 using Android.Content;
-using Android.Util;
 using Android.Graphics;
 using Android.Content.Res;
 using Android.Support.V7.App;
@@ -116,7 +115,7 @@ namespace ChatApp.CrossPlatform.Droid
             bool backtotask = false;
             // AllowBack decides whether back is handled at all; when it returns false the press is
             // consumed and nothing happens.
-            if (App.Instance.AllowBack(ref backtotask))
+            if (App.Instance.AllowBack(out backtotask))
             {
                 if (backtotask == true)
                 {

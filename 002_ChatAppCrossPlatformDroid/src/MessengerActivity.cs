@@ -1,7 +1,6 @@
 using System;
 using Android.Graphics;
 using Android.Icu.Text;
-using Android.Media;
 using Android.OS;
 using Android.Views;
 using Android.Widget;

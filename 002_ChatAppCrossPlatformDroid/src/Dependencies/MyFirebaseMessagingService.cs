@@ -8,6 +8,7 @@ using ChatApp.CrossPlatform.Droid.Dependencies;
 using ChatApp.CrossPlatform.Shared;
 using Android.Graphics;
 using Application = Android.App.Application;
+using Notification = Android.App.Notification;
 
 namespace ChatApp.CrossPlatform.Droid.Dependencies
 {
