@@ -22,13 +22,14 @@ namespace ChatApp.CrossPlatform.Droid
     /// SingleTop brings a push notification tap to OnNewIntent on the running instance instead of
     /// creating a second MainActivity.
     /// </summary>
-    [Activity(Label = "@string/ApplicationName", Icon = "@drawable/icon", Theme = "@style/MainTheme",
+    [Activity(Label = "@string/ApplicationName", Icon = "@drawable/icon", Theme = "@style/MainTheme", MainLauncher = true,
         LaunchMode = LaunchMode.SingleTop, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
     public class MainActivity : FormsAppCompatActivity
     {
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
+            Plugin.CurrentActivity.CrossCurrentActivity.Current.Init(this, bundle);
             // Forms.Init must run before the toolbar resources are set and before LoadApplication
             // builds any Forms page.
             global::Xamarin.Forms.Forms.Init(this, bundle);
