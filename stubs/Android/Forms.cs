@@ -96,10 +96,11 @@ namespace Xamarin.Forms
 
 		public void QuitApplication() => ActivityThread.ForceStop();
 
-		// Text at 0.55 em a character on one line; other views ask for nothing.
+		// One line of text at 0.55 em a character; other views ask for nothing.
 		public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
 		{
-			string text = (view as Label)?.Text ?? (view as Button)?.Text ?? (view as Entry)?.Text;
+			string text = view is Label label ? label.Text ?? "" : view is Button button ? button.Text ?? ""
+				: view is Entry entry ? (string.IsNullOrEmpty(entry.Text) ? entry.Placeholder ?? "" : entry.Text) : null;
 			if (text == null)
 				return new SizeRequest(new Size(0, 0));
 			double em = GetNamedSize(NamedSize.Default, view.GetType(), false);
@@ -265,6 +266,8 @@ namespace Xamarin.Forms.Platform.Android
 						}
 					}
 					while (again);
+					foreach (var page in shown)
+						page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
 				}
 				finally
 				{
@@ -336,8 +339,8 @@ namespace Xamarin.Forms.Platform.Android
 	}
 
 	/// <summary>
-	/// Makes the registered renderer of each element on a page shown (and of those added to it
-	/// later), once an element, and hands it the element.
+	/// Gives each element on a page shown (and those added to it later) its place on the platform,
+	/// and the renderer registered for it, if any, once an element.
 	/// </summary>
 	static class Renderers
 	{
@@ -356,8 +359,11 @@ namespace Xamarin.Forms.Platform.Android
 
 		static void Attach(Element element, Context context)
 		{
+			if (!(element is VisualElement visual) || attached.TryGetValue(element, out _))
+				return;
+			visual.IsPlatformEnabled = true;
 			var type = Registrar.Registered.GetHandlerTypeForObject(element);
-			if (!(element is VisualElement visual) || type == null || !typeof(IVisualElementRenderer).IsAssignableFrom(type) || attached.TryGetValue(element, out _))
+			if (type == null || !typeof(IVisualElementRenderer).IsAssignableFrom(type))
 				return;
 			var renderer = (IVisualElementRenderer)Activator.CreateInstance(type, context);
 			attached.Add(element, renderer);
@@ -396,6 +402,7 @@ namespace Xamarin.Forms.Platform.Android
 				old.PropertyChanged -= OnElementPropertyChanged;
 			Element = (TElement)element;
 			Element.PropertyChanged += OnElementPropertyChanged;
+			Element.SizeChanged += (s, e) => Layout(0, 0, (int)(Element.Width * Device.Info.ScalingFactor), (int)(Element.Height * Device.Info.ScalingFactor));
 			OnElementChanged(new ElementChangedEventArgs<TElement>(old, Element));
 		}
 
@@ -414,6 +421,7 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			Control = control;
 			AddView(control);
+			LayoutChange += (s, e) => control.Layout(0, 0, e.Right - e.Left, e.Bottom - e.Top);
 		}
 	}
 
