@@ -174,6 +174,13 @@ namespace Xamarin.Forms.Platform.Android
 			platform = new Platform(this, application);
 		}
 
+		/// <summary>Back goes to the Forms pages first: the top modal page, else the MainPage.</summary>
+		public override void OnBackPressed()
+		{
+			if (platform?.BackPressed() != true)
+				base.OnBackPressed();
+		}
+
 		protected internal override void OnRestart()
 		{
 			base.OnRestart();
@@ -233,6 +240,18 @@ namespace Xamarin.Forms.Platform.Android
 			public IReadOnlyList<Page> ModalStack => modals;
 
 			public IReadOnlyList<Page> NavigationStack => new Page[0];
+
+			/// <summary>
+			/// The top modal page handles Back or is popped; without one, the MainPage may handle it.
+			/// </summary>
+			internal bool BackPressed()
+			{
+				if (modals.Count == 0)
+					return application.MainPage?.SendBackButtonPressed() == true;
+				if (!modals[modals.Count - 1].SendBackButtonPressed())
+					application.NavigationProxy.PopModalAsync();
+				return true;
+			}
 
 			internal void Close()
 			{
