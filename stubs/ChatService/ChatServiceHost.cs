@@ -1,5 +1,5 @@
 // Stand-in for the chat service the app talks to (the real one can't be had here): an ASP.NET Core
-// app on 127.0.0.1 serving the routes that the contexts of 003 call. Start it with
+// app on 127.0.0.1 serving the routes that the contexts of 003 call and the hub (ChatHub). Start it with
 // `dotnet run --project stubs/ChatService -- --urls http://127.0.0.1:5080`, or in-process with StartAsync.
 using System;
 using System.Collections.Generic;
@@ -60,6 +60,7 @@ namespace ChatApp.ChatService
 			});
 			var app = builder.Build();
 			MapRoutes(app, store);
+			new ChatHub(store).Map(app);
 			await app.StartAsync();
 			string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
 			return new ChatServiceHost(app, store, address);

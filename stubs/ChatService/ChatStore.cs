@@ -171,7 +171,7 @@ namespace ChatApp.ChatService
 			return true;
 		}
 
-		public bool IsLive(Guid userID) => sessions.Values.Any(s => s.User.UserID == userID && s.Ended == null && s.Expires > DateTime.UtcNow);
+		public bool IsLive(string token) => sessions.TryGetValue(token, out var s) && s.Ended == null && s.Expires > DateTime.UtcNow;
 
 		#endregion
 
