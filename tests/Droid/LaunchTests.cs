@@ -23,7 +23,7 @@ namespace ChatApp.Tests.Droid
 	public class LaunchTests : IClassFixture<ChatServiceFixture>, IDisposable
 	{
 		readonly string device = Environment.GetEnvironmentVariable("CHATAPP_DEVICE_DIR");
-		readonly TextWriter console = Console.Out;
+		readonly TextWriter console = Console.Out, errors = Console.Error;
 		readonly StringWriter output = new StringWriter();
 		readonly TextWriter printed;
 
@@ -31,12 +31,14 @@ namespace ChatApp.Tests.Droid
 		{
 			Environment.SetEnvironmentVariable("CHATAPP_DEVICE_DIR", Directory.CreateTempSubdirectory("chatapp-droid-").FullName);
 			Console.SetOut(printed = TextWriter.Synchronized(output));
+			Console.SetError(printed);
 		}
 
 		public void Dispose()
 		{
 			ActivityThread.ForceStop();
 			Console.SetOut(console);
+			Console.SetError(errors);
 			Environment.SetEnvironmentVariable("CHATAPP_DEVICE_DIR", device);
 		}
 
@@ -98,6 +100,7 @@ namespace ChatApp.Tests.Droid
 			{
 				lock (printed)
 					all = output.ToString();
+				Assert.DoesNotContain("[crash]", all);
 				return all.Contains(text);
 			}, $"\"{text}\" printed");
 			return all;
