@@ -4,8 +4,9 @@
 # Lines typed act as the device's buttons: "back", and "open" (the app's icon).
 set -euo pipefail
 cd "$(dirname "$0")/.."
-dotnet build stubs/ChatService/ChatService.csproj -nologo -v q -clp:NoSummary
-dotnet build stubs/Launcher/Launcher.csproj -nologo -v q -clp:NoSummary
+for project in stubs/ChatService stubs/Launcher; do
+	out=$(dotnet build "$project" -nologo -v q 2>&1) || { echo "$out"; exit 1; }
+done
 set -m
 dotnet run --project stubs/ChatService --no-build -- --urls http://127.0.0.1:5080 &
 service=$!
