@@ -32,8 +32,7 @@ namespace ChatApp.CrossPlatform.Droid
 
 		public Stream OpenWriteFileStream(Uri location)
 		{
-			// File.OpenWrite does not truncate, so a shorter new file leaves old bytes at the end.
-			return File.OpenWrite(location.AbsolutePath);
+			return File.Create(location.AbsolutePath);
 		}
 	}
 }
