@@ -1,0 +1,112 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Views;
+using Android.Widget;
+using ChatApp.CrossPlatform;
+using ChatApp.CrossPlatform.Droid;
+using ChatApp.CrossPlatform.Integration.ChatAppApiClient;
+using ChatApp.CrossPlatform.Integration.ChatAppApiClient.Context;
+using ChatApp.CrossPlatform.Shared;
+using ChatApp.Tests.Service;
+using Com.Stfalcon.Chatkit.Messages;
+using Microsoft.AspNet.SignalR.Client;
+using Xamarin.Forms;
+using Xunit;
+using ListView = Xamarin.Forms.ListView;
+using SharedMessage = ChatApp.CrossPlatform.Shared.Message;
+
+namespace ChatApp.Tests.Droid
+{
+	/// <summary>
+	/// Jobs 21–23: what another user does reaches the app through the hub; pushes; the renderers.
+	/// The other user is driven through the 003 contexts with a session of their own.
+	/// </summary>
+	public class LiveUpdateTests : AppTest
+	{
+		static readonly Guid BenAnnCara = Guid.Parse("50000000-0000-0000-0000-000000000002");
+
+		[Fact]
+		public async Task AnotherUsersDirectMessageReachesTheThreadListAndTheOpenChat()
+		{
+			SignInWithHub("ben");
+			var cara = await ChatServiceFixture.SignIn("cara", "phone-3");
+			var client = new ChatAppApiClient(cara.UserToken);
+			OnMainThread(() => Menu("Direct Messages"));
+			WaitForLoaded("DirectMessageListPage");
+
+			string first = "Swap Friday? " + Guid.NewGuid();
+			await DirectMessageContext.Create_DirectMessage(client, cara.UserID, BenAnnCara, new SharedMessage { Content = first });
+			WaitFor(() => OnMainThread(() => Items<DirectMessageThread>().Any(t => t.LastMessageContent == first)), "the thread list to show the message");
+
+			OnMainThread(() => List.NotifyRowTapped(Items<DirectMessageThread>().ToList().FindIndex(t => t.DirectMessageThreadID == BenAnnCara), null));
+			WaitFor(() => ActivityThread.Activities.LastOrDefault() is DirectMessengerActivity, "the chat activity");
+			string second = "Or Saturday? " + Guid.NewGuid();
+			await DirectMessageContext.Create_DirectMessage(client, cara.UserID, BenAnnCara, new SharedMessage { Content = second });
+			WaitFor(() => ChatTexts().Contains(second), "the open chat to show the message");
+		}
+
+		[Fact]
+		public async Task ATopicAMessageAndAnAnnouncementRefreshThePagesShowingThem()
+		{
+			SignInWithHub("ben");
+			var cara = await ChatServiceFixture.SignIn("cara", "phone-3");
+			var client = new ChatAppApiClient(cara.UserToken);
+			WaitForLoaded("AnnouncementListPage");
+
+			// Announcements are published by staff; the replacement takes them on a route of its own.
+			var ann = await UserContext.Get_Token(new ChatAppApiClient((string)null), new UserAuthenticationRequest { Username = "ann", Password = ChatServiceFixture.Password, TenantID = Guid.Parse("10000000-0000-0000-0000-000000000001"), UserDevice = new UserDevice { DeviceToken = "phone-1", DevicePlatform = 1 } });
+			string title = "Lifts serviced " + Guid.NewGuid();
+			using (var http = new HttpClient())
+			{
+				http.DefaultRequestHeaders.Add("UserToken", ann.Data.Value.AuthenticatedUser.UserToken);
+				(await http.PostAsJsonAsync(string.Format(StaticReference.CHATAPP_API_BASE_URL(), "announcements"), new { Title = title, Content = "All floors." })).EnsureSuccessStatusCode();
+			}
+			WaitFor(() => OnMainThread(() => Items<IEnumerable>().SelectMany(g => g.Cast<Announcement>()).Any(a => a.Title == title)), "the announcement");
+
+			OnMainThread(() => Menu("Chat"));
+			WaitForLoaded("GroupListPage");
+			OnMainThread(() => List.NotifyRowTapped(Items<Group>().ToList().FindIndex(g => g.GroupID == ChatServiceFixture.WardA), null));
+			WaitForLoaded("TopicListPage");
+			string name = "Car pool " + Guid.NewGuid();
+			var topic = (await TopicContext.Create_Topic(client, ChatServiceFixture.WardA, new Topic { Name = name })).Data.Value;
+			Func<IEnumerable<Topic>> topics = () => Items<IEnumerable>().SelectMany(g => g.Cast<Topic>());
+			WaitFor(() => OnMainThread(() => topics().Any(t => t.Name == name)), "the new topic");
+
+			OnMainThread(() => List.NotifyRowTapped(0, topics().ToList().FindIndex(t => t.Name == name), null));
+			WaitFor(() => ActivityThread.Activities.LastOrDefault() is TopicMessengerActivity, "the topic chat activity");
+			string text = "Who drives Monday? " + Guid.NewGuid();
+			await MessageContext.Create_Message(client, topic.TopicID, new SharedMessage { Content = text });
+			WaitFor(() => ChatTexts().Contains(text), "the open topic chat to show the message");
+		}
+
+		void SignInWithHub(string user)
+		{
+			SignIn(user);
+			WaitForPrinted("[page] AnnouncementListPage");
+			WaitFor(() => App.Instance.ChatHubConnection?.State == ConnectionState.Connected, "the hub connection");
+		}
+
+		/// <summary>Waits until the page shown has finished the refresh it started on appearing.</summary>
+		void WaitForLoaded(string page) => WaitFor(() => OnMainThread(() => Current.GetType().Name == page && !DataRefreshUtility.IsDataRefreshNeeded(page)
+			&& !Current.FindByName<VisualElement>(page.Replace("Page", "ActivityIndicator")).IsVisible), page + " loaded");
+
+		static Page Current => ((NavigationPage)((RootPageAndroidDetail)App.Instance.MainPage).Detail).CurrentPage;
+
+		static ListView List => Current.Descendants().OfType<ListView>().First();
+
+		static IEnumerable<T> Items<T>() => ((IEnumerable)List.ItemsSource ?? new T[0]).Cast<T>();
+
+		static void Menu(string text) => ((IButtonController)((RootPageAndroidDetail)App.Instance.MainPage).Master.Descendants().OfType<Button>().Single(b => b.Text == text)).SendClicked();
+
+		static List<string> ChatTexts() => OnMainThread(() => Texts(ActivityThread.Activities.Last().FindViewById<MessagesList>(Resource.Id.messagesList)).ToList());
+
+		static IEnumerable<string> Texts(Android.Views.View view) => view is TextView text ? new[] { text.Text }
+			: view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Texts(group.GetChildAt(i))) : new string[0];
+	}
+}
