@@ -167,10 +167,10 @@ namespace Android.App
 				package = app;
 				Resources = new Resources(app.GetTypes().Single(t => t.Name == "Resource" && !t.IsNested));
 				Application.Context = new Application();
-				Firebase.Messaging.FirebaseMessagingService.IssueToken(app);
 			}
 			if (task.Count == 0)
 			{
+				Firebase.Messaging.FirebaseMessagingService.IssueToken(app);
 				closed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 				var main = app.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
 				Create(main, new Intent(Application.Context, main));

@@ -10,6 +10,7 @@ using Android.Views;
 using Android.Widget;
 using ChatApp.CrossPlatform;
 using ChatApp.CrossPlatform.Droid;
+using ChatApp.CrossPlatform.Droid.Dependencies;
 using ChatApp.CrossPlatform.Integration.ChatAppApiClient;
 using ChatApp.CrossPlatform.Integration.ChatAppApiClient.Context;
 using ChatApp.CrossPlatform.Shared;
@@ -30,6 +31,9 @@ namespace ChatApp.Tests.Droid
 	public class LiveUpdateTests : AppTest
 	{
 		static readonly Guid BenAnnCara = Guid.Parse("50000000-0000-0000-0000-000000000002");
+		readonly ChatServiceFixture service;
+
+		public LiveUpdateTests(ChatServiceFixture service) => this.service = service;
 
 		[Fact]
 		public async Task AnotherUsersDirectMessageReachesTheThreadListAndTheOpenChat()
@@ -85,6 +89,57 @@ namespace ChatApp.Tests.Droid
 			WaitFor(() => ChatTexts().Contains(text), "the open topic chat to show the message");
 		}
 
+		[Fact]
+		public void APushInTheBackgroundIsANotificationWhoseTapOpensTheThread()
+		{
+			SignIn("ben");
+			WaitForLoaded("AnnouncementListPage");
+			string token = System.IO.File.ReadAllText(System.IO.Path.Combine(Environment.GetEnvironmentVariable("CHATAPP_DEVICE_DIR"), "firebase-token"));
+			Assert.Equal(token, service.Host.Store.Authenticate(App.Instance.CurrentUserToken).Device.DevicePNSHandle);
+
+			OnMainThread(() => ActivityThread.Activities.Last().OnBackPressed());
+			WaitFor(() => AppBackgroundedUtility.GetAppIsInBackground(), "the app in the background");
+			new MyFirebaseMessagingService().OnNewToken("renewed-token");
+			Push(2, BenAnnCara, "Cara Singh: Cake in the staff room!");
+			WaitForPrinted("[notification] LanvoVan: Cara Singh: Cake in the staff room!");
+
+			NotificationManager.FromContext(null).ActiveNotifications.Last().ContentIntent.Send();
+			WaitForPrinted("[page] DirectMessageChatPage \"Ann, Cara\"");
+			WaitFor(() => ActivityThread.Activities.LastOrDefault() is DirectMessengerActivity, "the chat activity");
+			WaitFor(() => service.Host.Store.Authenticate(App.Instance.CurrentUserToken).Device.DevicePNSHandle == "renewed-token", "the renewed token sent on resume");
+		}
+
+		[Fact]
+		public void APushNotifiesOnlyInTheBackgroundAndItsPathOpensTheAnnouncementOrSaysNotFound()
+		{
+			SignIn("ben");
+			WaitForLoaded("AnnouncementListPage");
+			Push(2, BenAnnCara, "In the foreground");
+			Assert.DoesNotContain("[notification]", WaitForPrinted("[page]"));
+
+			TapPushInBackground(2, Guid.NewGuid(), "A thread since deleted");
+			WaitForPrinted("[alert] Oops: The direct message you are looking for was not found.");
+
+			TapPushInBackground(1, Guid.Parse("60000000-0000-0000-0000-000000000002"), "Fire drill on Friday");
+			WaitForPrinted("[page] AnnouncementDetailPage \"Fire drill on Friday\"");
+		}
+
+		void TapPushInBackground(int type, Guid key, string text)
+		{
+			OnMainThread(() => ActivityThread.Activities.Last().MoveTaskToBack(true));
+			WaitFor(() => AppBackgroundedUtility.GetAppIsInBackground(), "the app in the background");
+			Push(type, key, text);
+			WaitForPrinted("[notification] LanvoVan: " + text);
+			NotificationManager.FromContext(null).ActiveNotifications.Last().ContentIntent.Send();
+		}
+
+		static void Push(int type, Guid key, string text) => new MyFirebaseMessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
+		{
+			["pushnotificationinfo"] = $"{{\"notificationtype\": {type}, \"key\": \"{key}\"}}",
+			["badge"] = "1",
+			["message"] = text,
+		}));
+
 		void SignInWithHub(string user)
 		{
 			SignIn(user);
@@ -93,10 +148,10 @@ namespace ChatApp.Tests.Droid
 		}
 
 		/// <summary>Waits until the page shown has finished the refresh it started on appearing.</summary>
-		void WaitForLoaded(string page) => WaitFor(() => OnMainThread(() => Current.GetType().Name == page && !DataRefreshUtility.IsDataRefreshNeeded(page)
+		void WaitForLoaded(string page) => WaitFor(() => OnMainThread(() => Current?.GetType().Name == page && !DataRefreshUtility.IsDataRefreshNeeded(page)
 			&& !Current.FindByName<VisualElement>(page.Replace("Page", "ActivityIndicator")).IsVisible), page + " loaded");
 
-		static Page Current => ((NavigationPage)((RootPageAndroidDetail)App.Instance.MainPage).Detail).CurrentPage;
+		static Page Current => ((App.Instance.MainPage as RootPageAndroidDetail)?.Detail as NavigationPage)?.CurrentPage;
 
 		static ListView List => Current.Descendants().OfType<ListView>().First();
 
