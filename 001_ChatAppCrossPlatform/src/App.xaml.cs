@@ -139,6 +139,8 @@ namespace ChatApp.CrossPlatform
             // replaces MainPage.
             DataRefreshUtility.RefreshAllPages();
             IsAuthenticated = false;
+            CurrentUserToken = null;
+            Settings.Session_AccessToken = null;
             DisplayLoginPage(null, pAlert);
         }
 
