@@ -119,7 +119,8 @@ namespace Android.OS
 	{
 		public static class VERSION
 		{
-			public static BuildVersionCodes SdkInt => BuildVersionCodes.P;
+			/// <summary>The device's API level: $CHATAPP_API_LEVEL when set, else 28.</summary>
+			public static BuildVersionCodes SdkInt => (BuildVersionCodes)int.Parse(System.Environment.GetEnvironmentVariable("CHATAPP_API_LEVEL") ?? "28");
 		}
 	}
 

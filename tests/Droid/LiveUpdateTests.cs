@@ -4,8 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Android.App;
+using Android.Text;
 using Android.Views;
 using Android.Widget;
 using ChatApp.CrossPlatform;
@@ -18,6 +21,7 @@ using ChatApp.Tests.Service;
 using Com.Stfalcon.Chatkit.Messages;
 using Microsoft.AspNet.SignalR.Client;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 using ListView = Xamarin.Forms.ListView;
 using SharedMessage = ChatApp.CrossPlatform.Shared.Message;
@@ -139,6 +143,45 @@ namespace ChatApp.Tests.Droid
 			["badge"] = "1",
 			["message"] = text,
 		}));
+
+		[Fact]
+		public void TheRenderersMadeForEntriesLabelsAndImagesApplyTheirEffect()
+		{
+			Launch();
+			WaitForPrinted("[page] LoginPage");
+			OnMainThread(() =>
+			{
+				var login = (LoginPage)((NavigationPage)App.Instance.MainPage).CurrentPage;
+				Assert.NotNull(RendererOf<NoBorderEntryRenderer>(login.FindByName<Entry>("Password")).Control.Background);
+
+				// 100 units at the density of 3 hold six lines of 49 pixels.
+				var label = login.Descendants().OfType<Label>().First();
+				label.Layout(new Rectangle(0, 0, 200, 100));
+				var text = RendererOf<WrappedTruncatedLabelRenderer>(label).Control;
+				Assert.Equal((6, TextUtils.TruncateAt.End), (text.MaxLines, text.Ellipsize));
+
+				var images = (StackLayout)login.Content;
+				images.Children.Add(new ImageCircle());
+				Environment.SetEnvironmentVariable("CHATAPP_API_LEVEL", "19");
+				try
+				{
+					images.Children.Add(new ImageCircle());
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable("CHATAPP_API_LEVEL", null);
+				}
+				Assert.Equal(new[] { LayerType.None, LayerType.Software }, images.Children.OfType<ImageCircle>().Select(i => RendererOf<ImageCircleRenderer>(i).LayerType));
+			});
+		}
+
+		/// <summary>The renderer the platform made for the element.</summary>
+		static T RendererOf<T>(Element element)
+		{
+			var made = typeof(FormsAppCompatActivity).Assembly.GetType("Xamarin.Forms.Platform.Android.Renderers").GetField("attached", BindingFlags.NonPublic | BindingFlags.Static);
+			Assert.True(((ConditionalWeakTable<Element, object>)made.GetValue(null)).TryGetValue(element, out var renderer));
+			return Assert.IsType<T>(renderer);
+		}
 
 		void SignInWithHub(string user)
 		{
