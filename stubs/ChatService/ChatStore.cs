@@ -71,7 +71,7 @@ namespace ChatApp.ChatService
 
 	public class LoginRequest { public Guid? TenantID; public string Username, Password; public DeviceInfo UserDevice; }
 
-	public class TextBody { public string Name, Content, Title; public Guid AnnouncementID; public bool IsImportant; public DateTime? EndOn; public List<Guid> GroupIDs; }
+	public class TextBody { public string Name, Content, Title; public Guid AnnouncementID; public bool IsImportant, IsPinned; public DateTime? EndOn; public List<Guid> GroupIDs; }
 
 	public class ChatStore
 	{
@@ -326,7 +326,7 @@ namespace ChatApp.ChatService
 			var g = GroupFor(s.User, groupID);
 			if (!RoleOf(s.User).CanCreateTopics) throw new ApiError(403, "You may not create topics.");
 			if (string.IsNullOrWhiteSpace(body?.Name)) throw new ApiError(400, "Please enter a name for the Topic");
-			var t = new Topic { TopicID = Guid.NewGuid(), GroupID = g.GroupID, Name = body.Name.Trim() };
+			var t = new Topic { TopicID = Guid.NewGuid(), GroupID = g.GroupID, Name = body.Name.Trim(), IsPinned = body.IsPinned && RoleOf(s.User).CanPinTopics };
 			Topics.Add(t);
 			Broadcast(g.Members.Where(u => u != s.User.UserID), "broadcastNewTopic", new object[] { g.GroupID, t.TopicID });
 			return TopicJson(s.User, t, Page(t, null, null));
