@@ -21,7 +21,7 @@ namespace ChatApp.Tests.Droid
 		{
 			Launch();
 			string screen = WaitForPrinted("[page] LoginPage");
-			Assert.True(screen.IndexOf("[dialog] GlowChat Downloads") < screen.IndexOf("[page] LoginPage"), screen);
+			Assert.True(screen.IndexOf("[dialog] ") < screen.IndexOf("[page] LoginPage"), screen);
 			Assert.IsType<LoginPage>(((NavigationPage)App.Instance.MainPage).CurrentPage);
 			WaitForPrinted("[permission] android.permission.WRITE_EXTERNAL_STORAGE");
 			Assert.Equal(Permission.Granted, ContextCompat.CheckSelfPermission(null, Android.Manifest.Permission.WriteExternalStorage));

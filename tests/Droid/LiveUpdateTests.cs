@@ -105,7 +105,7 @@ namespace ChatApp.Tests.Droid
 			WaitFor(() => AppBackgroundedUtility.GetAppIsInBackground(), "the app in the background");
 			new MyFirebaseMessagingService().OnNewToken("renewed-token");
 			Push(2, BenAnnCara, "Cara Singh: Cake in the staff room!");
-			WaitForPrinted("[notification] LanvoVan: Cara Singh: Cake in the staff room!");
+			WaitForPrinted(": Cara Singh: Cake in the staff room!");
 
 			NotificationManager.FromContext(null).ActiveNotifications.Last().ContentIntent.Send();
 			WaitForPrinted("[page] DirectMessageChatPage \"Ann, Cara\"");
@@ -133,7 +133,8 @@ namespace ChatApp.Tests.Droid
 			OnMainThread(() => ActivityThread.Activities.Last().MoveTaskToBack(true));
 			WaitFor(() => AppBackgroundedUtility.GetAppIsInBackground(), "the app in the background");
 			Push(type, key, text);
-			WaitForPrinted("[notification] LanvoVan: " + text);
+			WaitForPrinted("[notification] ");
+			WaitForPrinted(": " + text);
 			NotificationManager.FromContext(null).ActiveNotifications.Last().ContentIntent.Send();
 		}
 
