@@ -29,6 +29,7 @@ namespace ChatApp.CrossPlatform
                 // The label names the action on offer, so a pinned topic shows "Unpin".
                 mPinTopicText = mPinTopic ? "Unpin" : "Pin";
 				TopicID = Topic.TopicID;
+				SenderID = App.Instance.CurrentUserID;
 				GroupID = Topic.GroupID;
                 PageKey = Topic.LastPageRetrieved;
                 CameFromArchivedPage = pCameFromArchivedPage;
@@ -194,7 +195,8 @@ namespace ChatApp.CrossPlatform
         public static List<TopicMessage> TopicMessages = new List<TopicMessage>();
 
         /// <summary>
-        /// Static initializers run once, so these keep the user read when the type first loads.
+        /// Static initializers run once, so the names keep the user read when the type first loads;
+        /// the constructor sets SenderID to the user signed in now.
         /// </summary>
         public static string SenderFirstName = App.Instance.CurrentUser.FirstName;
         public static string SenderLastName = App.Instance.CurrentUser.LastName;
