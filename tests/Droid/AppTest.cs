@@ -33,7 +33,7 @@ namespace ChatApp.Tests.Droid
 
 		public virtual void Dispose()
 		{
-			ActivityThread.ForceStop();
+			ForceStop();
 			Console.SetOut(console);
 			Console.SetError(errors);
 			Environment.SetEnvironmentVariable("CHATAPP_DEVICE_DIR", device);
@@ -41,10 +41,17 @@ namespace ChatApp.Tests.Droid
 
 		protected static void Launch() => ActivityThread.Launch(typeof(MainActivity).Assembly);
 
+		/// <summary>Force-stops the app; its hub connection ends with it, as with the process on a device.</summary>
+		protected static void ForceStop()
+		{
+			ActivityThread.ForceStop();
+			App.Instance?.ChatHubConnection?.Stop();
+		}
+
 		/// <summary>Force-stops the app, forgets what was printed and launches it again.</summary>
 		protected void Relaunch()
 		{
-			ActivityThread.ForceStop();
+			ForceStop();
 			ClearPrinted();
 			Launch();
 		}

@@ -25,6 +25,13 @@ namespace ChatApp.Tests.Droid
 
 		public TopicChatTests(ChatServiceFixture service) => this.service = service;
 
+		/// <summary>The archived notice's flag is the process's: the next launch on a device starts without it.</summary>
+		public override void Dispose()
+		{
+			base.Dispose();
+			TopicChatPage.HasViewedArchivedMessage = false;
+		}
+
 		[Fact]
 		public void ATappedTopicShowsSendsPagesCopiesAndDeletesItsMessages()
 		{
@@ -80,7 +87,7 @@ namespace ChatApp.Tests.Droid
 			Assert.Equal(new[] { "Swapped Tuesday with Cara.", "February rota attached to the board." }, Texts(activity.FindViewById<MessagesList>(Resource.Id.messagesList)));
 			Assert.Equal(0, activity.FindViewById<MessageInput>(Resource.Id.input).ChildCount);
 			Close(activity);
-			ActivityThread.ForceStop();
+			ForceStop();
 			ClearPrinted();
 
 			// Archived on the service while open, the topic refuses a message and the list stays as it was.
@@ -89,7 +96,8 @@ namespace ChatApp.Tests.Droid
 			var list = activity.FindViewById<MessagesList>(Resource.Id.messagesList);
 			Assert.Null(OnMainThread(() => Row(list, "Car park B closes at midnight.").FindViewById<TextView>(Resource.Id.messageAuthor)));
 			var parking = service.Host.Store.Topics.Single(t => t.Name == "Parking");
-			parking.IsArchived = true;
+			lock (service.Host.Store)
+				parking.IsArchived = true;
 			var input = activity.FindViewById<MessageInput>(Resource.Id.input);
 			OnMainThread(() => { input.InputEditText.Text = "Gate code?"; input.Button.PerformClick(); });
 			Assert.Null(MessageProcessor.Instance.Send_Message(parking.TopicID, "Gate code?", App.Instance.CurrentUserToken, App.Instance.CurrentUserID, "Finn").GetAwaiter().GetResult());
