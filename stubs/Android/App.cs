@@ -94,8 +94,8 @@ namespace Android.App
 		/// </summary>
 		public void RequestPermissions(string[] permissions, int requestCode) => Looper.MainLooper.Post(() =>
 		{
-			Console.WriteLine("[permission] " + string.Join(", ", permissions));
 			Grants.Grant(permissions.Intersect(PackageManifest.Permissions));
+			Console.WriteLine("[permission] " + string.Join(", ", permissions));
 		});
 	}
 
