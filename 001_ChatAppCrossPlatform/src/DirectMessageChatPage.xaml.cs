@@ -52,12 +52,8 @@ namespace ChatApp.CrossPlatform
         public static List<DirectMessage> DirectMessages = new List<DirectMessage>();
         public static Guid? DirectMessageThreadID = default(Guid?);
         public static DirectMessageThread DirectMessageThread = null;
-        /// <summary>
-        /// Static initializers run once, when the type is first used, so these hold the user
-        /// current at that moment for every later page.
-        /// </summary>
-        public static string SenderName = App.Instance.CurrentUser.FullName;
-        public static Guid SenderID = App.Instance.CurrentUserID;
+        public static string SenderName => App.Instance.CurrentUser.FullName;
+        public static Guid SenderID => App.Instance.CurrentUserID;
         public static string RecipientNames = string.Empty;
         public static bool CanDirectMessageRecipients = true;
 
