@@ -82,6 +82,16 @@ namespace ChatApp.Tests.Droid
 
 		protected static void OnMainThread(Action action) => Device.InvokeOnMainThreadAsync(action).GetAwaiter().GetResult();
 
+		/// <summary>The page on screen: the top modal page, else the MainPage's (or its Detail's) current page.</summary>
+		protected static Page Top()
+		{
+			var page = App.Instance.MainPage.Navigation.ModalStack.LastOrDefault() ?? (App.Instance.MainPage as MasterDetailPage)?.Detail ?? App.Instance.MainPage;
+			return page is NavigationPage navigation ? navigation.CurrentPage : page;
+		}
+
+		/// <summary>Taps the toolbar button with that icon on the page on screen.</summary>
+		protected static void Tool(string icon) => OnMainThread(() => ((IMenuItemController)Top().ToolbarItems.Single(t => ((FileImageSource)t.IconImageSource).File == icon)).Activate());
+
 		/// <summary>Waits until the text is printed; returns all that was printed by then.</summary>
 		protected string WaitForPrinted(string text)
 		{

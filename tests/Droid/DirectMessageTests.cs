@@ -30,7 +30,7 @@ namespace ChatApp.Tests.Droid
 			OnMainThread(() => ((IMenuItemController)Cell(page, dan).ContextActions.Single(m => m.Text == "Archive")).Activate());
 			WaitFor(() => Rows<DirectMessageThread>(page).Any(t => t.RecipientNames == "Ann") && Rows<DirectMessageThread>(page).All(t => t.RecipientNames != "Dan"), "the thread archived");
 
-			Toolbar(page, "archive.gif");
+			Tool("archive.gif");
 			WaitForPrinted("[page] DirectMessageListArchivedPage");
 			WaitForRow<DirectMessageThread>(OnMainThread(Top), t => t.RecipientNames == "Dan");
 		}
@@ -178,7 +178,7 @@ namespace ChatApp.Tests.Droid
 
 		AddDirectMessagePage OpenNewMessage(DirectMessageListPage page)
 		{
-			Toolbar(page, "plus.gif");
+			Tool("plus.gif");
 			WaitForPrinted("[page] AddDirectMessagePage");
 			var add = (AddDirectMessagePage)OnMainThread(Top);
 			WaitFor(() => OnMainThread(() => add.FindByName<StackLayout>("TooMuchContentView").IsVisible), "the search term required view");
@@ -223,16 +223,6 @@ namespace ChatApp.Tests.Droid
 		static (string Text, string Status, string Author)[] Rows(MessagesList list) => OnMainThread(() =>
 			Enumerable.Range(0, list.ChildCount).Select(list.GetChildAt).Where(r => r.FindViewById<TextView>(Resource.Id.messageText) != null)
 				.Select(r => (r.FindViewById<TextView>(Resource.Id.messageText).Text, r.FindViewById<TextView>(Resource.Id.messageStatus)?.Text, r.FindViewById<TextView>(Resource.Id.messageAuthor)?.Text)).ToArray());
-
-		/// <summary>The page on top (on the main thread): the top modal's current page, else the Detail's.</summary>
-		static Page Top()
-		{
-			var detail = ((RootPageAndroidDetail)App.Instance.MainPage).Detail;
-			var page = detail.Navigation.ModalStack.LastOrDefault() ?? detail;
-			return page is NavigationPage navigation ? navigation.CurrentPage : page;
-		}
-
-		static void Toolbar(Page page, string icon) => OnMainThread(() => ((IMenuItemController)page.ToolbarItems.Single(i => ((FileImageSource)i.IconImageSource).File == icon)).Activate());
 
 		void Click(Page page, string button)
 		{

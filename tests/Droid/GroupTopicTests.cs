@@ -213,13 +213,6 @@ namespace ChatApp.Tests.Droid
 			WaitForPrinted("[page] GroupListPage");
 		}
 
-		/// <summary>The page on screen: the top modal page, else the MainPage's (or its Detail's) current page.</summary>
-		static Page Top()
-		{
-			var page = App.Instance.MainPage.Navigation.ModalStack.LastOrDefault() ?? (App.Instance.MainPage as MasterDetailPage)?.Detail ?? App.Instance.MainPage;
-			return page is NavigationPage navigation ? navigation.CurrentPage : page;
-		}
-
 		static ListView List() => Top().Descendants().OfType<ListView>().First();
 
 		static object[] Items() => List().ItemsSource is IEnumerable items
@@ -281,6 +274,5 @@ namespace ChatApp.Tests.Droid
 
 		static void Act(string item, string action) => OnMainThread(() => ((IMenuItemController)Cell(item).ContextActions.Single(a => a.Text == action)).Activate());
 
-		static void Tool(string icon) => OnMainThread(() => ((IMenuItemController)Top().ToolbarItems.Single(t => ((FileImageSource)t.IconImageSource).File == icon)).Activate());
 	}
 }

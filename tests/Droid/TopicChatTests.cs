@@ -150,7 +150,7 @@ namespace ChatApp.Tests.Droid
 			WaitForPrinted("[page] TopicListPage");
 			if (archived)
 			{
-				OnMainThread(() => ((IMenuItemController)Visible().ToolbarItems.Single(i => ((FileImageSource)i.IconImageSource).File == "archive.gif")).Activate());
+				Tool("archive.gif");
 				WaitForPrinted("[page] TopicListArchivedPage");
 			}
 			// Once the page shows its topics and any refresh of its own is done, the user pulls to refresh.
