@@ -100,7 +100,7 @@ namespace ChatApp.Tests.Droid
 			{
 				lock (printed)
 					all = output.ToString();
-				Assert.DoesNotContain("[crash]", all);
+				Assert.False(all.Contains("[crash]"), all);
 				return all.Contains(text);
 			}, $"\"{text}\" printed");
 			return all;

@@ -180,7 +180,14 @@ namespace ChatApp.Tests.Droid
 			Tap(Root.Master, "Chat");
 			WaitForPrinted("[page] GroupListPage");
 			WaitForLoaded();
-			OnMainThread(() => ((NavigationPage)Root.Detail).CurrentPage.FindByName<ListView>("ListView").NotifyRowTapped(0, null));
+			WaitFor(() => OnMainThread(() =>
+			{
+				var groups = ((NavigationPage)Root.Detail).CurrentPage.FindByName<ListView>("ListView");
+				if (groups.TemplatedItems.Count == 0)
+					return false;
+				groups.NotifyRowTapped(0, null);
+				return true;
+			}), "a group to tap");
 			WaitForPrinted("[page] TopicListPage");
 			WaitForLoaded();
 

@@ -19,9 +19,14 @@ namespace ChatApp.Tests.Service
 
 		public ChatServiceHost Host { get; private set; }
 
+		// Each test class gets a new service at the one address, as a device always has: links the app
+		// cached (an attachment's AzureFileURL) stay valid.
+		static string url = "http://127.0.0.1:0";
+
 		public async Task InitializeAsync()
 		{
-			Host = await ChatServiceHost.StartAsync("http://127.0.0.1:0");
+			Host = await ChatServiceHost.StartAsync(url);
+			url = Host.Url;
 			Environment.SetEnvironmentVariable("CHATAPP_API_BASE_URL", Host.Url + "/{0}");
 		}
 
