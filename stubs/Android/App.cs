@@ -33,9 +33,7 @@ namespace Android.App
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class IntentFilterAttribute : Attribute
 	{
-		public IntentFilterAttribute(string[] actions) { Actions = actions; }
-
-		public string[] Actions { get; }
+		public IntentFilterAttribute(string[] actions) { }
 	}
 
 	public class Application : Context
@@ -63,8 +61,6 @@ namespace Android.App
 
 		/// <summary>The options menu (the toolbar's items) as OnCreateOptionsMenu filled it.</summary>
 		public IMenu OptionsMenu { get; } = new Menu();
-
-		public bool IsFinishing { get; internal set; }
 
 		protected internal virtual void OnCreate(Bundle savedInstanceState) { }
 		protected internal virtual void OnStart() { }
@@ -133,7 +129,7 @@ namespace Android.App
 				var dialog = new AlertDialog();
 				Console.WriteLine($"[dialog] {title}: {message} [{positive}]");
 				if (positive != null)
-					Looper.MainLooper.Post(() => onPositive?.Invoke(dialog, new DialogClickEventArgs(-1)));
+					Looper.MainLooper.Post(() => onPositive?.Invoke(dialog, new DialogClickEventArgs()));
 				return dialog;
 			}
 		}
@@ -211,20 +207,16 @@ namespace Android.App
 			Create(intent.Component, intent);
 		});
 
-		internal static void Finish(Activity activity)
+		internal static void Finish(Activity activity) => Looper.MainLooper.Post(() =>
 		{
-			activity.IsFinishing = true;
-			Looper.MainLooper.Post(() =>
-			{
-				if (!task.Contains(activity))
-					return;
-				bool foreground = activity == task[task.Count - 1] && activity.State != ActivityState.Stopped;
-				Pause(activity);
-				if (foreground && task.Count > 1)
-					Resume(task[task.Count - 2]);
-				Destroy(activity);
-			});
-		}
+			if (!task.Contains(activity))
+				return;
+			bool foreground = activity == task[task.Count - 1] && activity.State != ActivityState.Stopped;
+			Pause(activity);
+			if (foreground && task.Count > 1)
+				Resume(task[task.Count - 2]);
+			Destroy(activity);
+		});
 
 		internal static bool MoveTaskToBack()
 		{
@@ -320,7 +312,7 @@ namespace Android.Support.V4.Content
 		/// </summary>
 		public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
 		{
-			var provider = PackageManifest.Provider(authority) ?? throw new ArgumentException("Couldn't find meta-data for provider with authority " + authority);
+			var provider = PackageManifest.Provider(authority) ?? throw new ArgumentException("The manifest names no provider for " + authority);
 			string paths = context.Resources.Resolve((string)provider.Element("meta-data")?.Attribute(Resources.Android + "resource"));
 			foreach (var entry in context.Resources.Xml(context.Resources.Id("xml", paths), "xml").Elements())
 			{
@@ -332,7 +324,7 @@ namespace Android.Support.V4.Content
 				if (!relative.StartsWith("..") && !Path.IsPathRooted(relative))
 					return new Android.Net.Uri($"content://{authority}/{(string)entry.Attribute("name")}/{relative.Replace('\\', '/')}");
 			}
-			throw new ArgumentException("Failed to find configured root that contains " + file.AbsolutePath);
+			throw new ArgumentException(file.AbsolutePath + " lies outside every folder that the provider shares");
 		}
 	}
 }

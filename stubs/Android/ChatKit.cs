@@ -168,7 +168,7 @@ namespace Com.Stfalcon.Chatkit.Messages
 				row.Click += (s, e) => { if (selected.Count > 0) Toggle(row, message); };
 				yield return row;
 				if (i == messages.Count - 1 || messages[i + 1].CreatedAt.Local.Date != message.CreatedAt.Local.Date)
-					yield return new TextView(context) { Text = dateFormatter?.Format(message.CreatedAt) ?? DateFormatter.Format(message.CreatedAt, "d MMMM yyyy") };
+					yield return new TextView(context) { Text = dateFormatter.Format(message.CreatedAt) };
 			}
 		}
 

@@ -88,12 +88,7 @@ namespace Android.Content
 		}
 	}
 
-	public class DialogClickEventArgs : EventArgs
-	{
-		public DialogClickEventArgs(int which) { Which = which; }
-
-		public int Which { get; }
-	}
+	public class DialogClickEventArgs : EventArgs { }
 
 	/// <summary>
 	/// The runtime permissions granted to the app, one name a line in the device folder.

@@ -344,7 +344,7 @@ namespace Xamarin.Forms.Platform.Android
 				return Task.FromResult(modal);
 			}
 
-			static InvalidOperationException NotGlobal() => new InvalidOperationException("This navigation is not supported globally on Android, please use a NavigationPage.");
+			static InvalidOperationException NotGlobal() => new InvalidOperationException("Only modal pages can be pushed and popped at the application's level; put the page in a NavigationPage.");
 
 			public void InsertPageBefore(Page page, Page before) => throw NotGlobal();
 			public Task<Page> PopAsync() => throw NotGlobal();

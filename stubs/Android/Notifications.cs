@@ -19,23 +19,14 @@ namespace Android.App
 
 	public class NotificationChannel : Java.Lang.Object
 	{
-		public NotificationChannel(string id, string name, NotificationImportance importance)
-		{
-			Id = id;
-			Name = name;
-		}
+		public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; }
 
 		public string Id { get; }
 
-		public string Name { get; }
+		// The stand-in neither vibrates nor lights up.
+		public void EnableVibration(bool vibration) { }
 
-		public bool Vibrates { get; private set; }
-
-		public bool Lights { get; private set; }
-
-		public void EnableVibration(bool vibration) => Vibrates = vibration;
-
-		public void EnableLights(bool lights) => Lights = lights;
+		public void EnableLights(bool lights) { }
 	}
 
 	public class Notification : Java.Lang.Object

@@ -39,7 +39,7 @@ namespace Android.Content.Res
 		public string GetString(int id) => Value("string", Name(id, "string")).Value;
 
 		internal string Name(int id, string kind) =>
-			names.TryGetValue(id, out var entry) && entry.Kind == kind ? entry.Name : throw new NotFoundException($"Resource ID #0x{id:x} ({kind})");
+			names.TryGetValue(id, out var entry) && entry.Kind == kind ? entry.Name : throw new NotFoundException($"No {kind} resource has the id {id}");
 
 		internal int Id(string kind, string name) => ids.TryGetValue((kind, name), out int id) ? id : throw new NotFoundException($"{kind}/{name}");
 
@@ -111,7 +111,7 @@ namespace Android.Views
 		static View Build(Context context, XElement element)
 		{
 			if (!classes.TryGetValue(element.Name.LocalName, out var create))
-				throw new InvalidOperationException("Error inflating class " + element.Name.LocalName);
+				throw new InvalidOperationException("The stand-in cannot make a view of the layout's " + element.Name.LocalName);
 			var view = create(context);
 			string id = (string)element.Attribute(Resources.Android + "id");
 			if (id != null)

@@ -116,9 +116,8 @@ namespace Android.Views
 
 	public class Window : Java.Lang.Object
 	{
-		public Color StatusBarColor { get; private set; }
-
-		public void SetStatusBarColor(Color color) => StatusBarColor = color;
+		// Nothing is drawn, so the bar's colour goes nowhere.
+		public void SetStatusBarColor(Color color) { }
 	}
 }
 
@@ -184,11 +183,7 @@ namespace Android.Graphics
 {
 	public struct Color
 	{
-		public Color(int argb) { ToArgb = argb; }
-
-		public static Color Black => new Color(unchecked((int)0xFF000000));
-
-		public int ToArgb { get; }
+		public static Color Black => new Color();
 	}
 
 	public class Path : Java.Lang.Object
@@ -237,6 +232,6 @@ namespace Android.Graphics.Drawables
 	{
 		internal Drawable(string name) { Name = name; }
 
-		internal string Name { get; }
+		public string Name { get; }
 	}
 }
