@@ -115,7 +115,7 @@ namespace ChatApp.Tests.Droid
 				ClearPrinted();
 				var mine = Rows(OpenThread(OpenDirectMessages(user), thread).FindViewById<MessagesList>(Resource.Id.messagesList)).Single(r => r.Text == own);
 				Assert.Null(mine.Author);
-				Assert.NotNull(mine.Status);
+				Assert.Equal("", mine.Status);
 			}
 		}
 

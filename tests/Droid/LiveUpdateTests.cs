@@ -153,7 +153,7 @@ namespace ChatApp.Tests.Droid
 			OnMainThread(() =>
 			{
 				var login = (LoginPage)((NavigationPage)App.Instance.MainPage).CurrentPage;
-				Assert.NotNull(RendererOf<NoBorderEntryRenderer>(login.FindByName<Entry>("Password")).Control.Background);
+				Assert.Equal("no_border_entry_background", RendererOf<NoBorderEntryRenderer>(login.FindByName<Entry>("Password")).Control.Background.Name);
 
 				// 100 units at the density of 3 hold six lines of 49 pixels.
 				var label = login.Descendants().OfType<Label>().First();

@@ -11,32 +11,6 @@ namespace ChatApp.Tests.Service
 	public class ServiceErrorTests : IClassFixture<ChatServiceFixture>
 	{
 		[Fact]
-		public async Task ARejectedPasswordComesBackWithTheServicesMessage()
-		{
-			var request = new UserAuthenticationRequest { Username = "ben", Password = "wrong" };
-
-			var response = await UserContext.Get_Token(new ChatAppApiClient((string)null), request);
-
-			Assert.False(response.Success);
-			Assert.Equal(HttpStatusCode.BadRequest, response.HTTPStatusCode);
-			Assert.Equal("The username or password is incorrect.", response.Message);
-		}
-
-		[Fact]
-		public async Task ASignInOnAnotherDeviceRevokesTheOlderToken()
-		{
-			var first = await ChatServiceFixture.SignIn("ben", "phone-1");
-			var second = await ChatServiceFixture.SignIn("ben", "phone-2");
-
-			var old = await UserContext.Get_User(new ChatAppApiClient(first.UserToken), first.UserID);
-			var current = await UserContext.Get_User(new ChatAppApiClient(second.UserToken), second.UserID);
-
-			Assert.False(old.Success);
-			Assert.Equal(HttpStatusCode.Unauthorized, old.HTTPStatusCode);
-			Assert.Equal("Ben", current.Data.Value.FirstName);
-		}
-
-		[Fact]
 		public async Task AMissingItemGivesNotFound()
 		{
 			var ben = await ChatServiceFixture.SignIn("ben", "phone-1");

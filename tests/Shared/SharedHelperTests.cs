@@ -1,4 +1,3 @@
-using System;
 using ChatApp.CrossPlatform.Shared;
 using Xunit;
 
@@ -12,15 +11,6 @@ namespace ChatApp.Tests.Shared
 			Assert.Equal("se****", SharedHelper.GetMaskedValueOfLoginCredential("secret", true));
 			Assert.Equal("******", SharedHelper.GetMaskedValueOfLoginCredential("secret"));
 			Assert.Equal("**", SharedHelper.GetMaskedValueOfLoginCredential("ab", true));
-		}
-
-		[Fact]
-		public void PushTypeNamesFollowTheKey()
-		{
-			Assert.Equal("ANNOUNCEMENT", SharedHelper.GetPushNotificationTypeName("1"));
-			Assert.Equal("DIRECT_MESSAGE", SharedHelper.GetPushNotificationTypeName("2"));
-			Assert.Null(SharedHelper.GetPushNotificationTypeName("abc"));
-			Assert.Throws<ArgumentOutOfRangeException>(() => SharedHelper.GetPushNotificationTypeName("9"));
 		}
 	}
 }

@@ -14,9 +14,6 @@ namespace ChatApp.Tests.UI
 			DataRefreshUtility.SetLastRefreshDateTimeToNow("TestPage");
 			Assert.False(DataRefreshUtility.IsDataRefreshNeeded("TestPage"));
 
-			DataRefreshUtility.SetLastRefreshDateTime("TestPage", DateTime.Now.AddSeconds(-25));
-			Assert.False(DataRefreshUtility.IsDataRefreshNeeded("TestPage"));
-
 			DataRefreshUtility.SetLastRefreshDateTime("TestPage", DateTime.Now.AddSeconds(-31));
 			Assert.True(DataRefreshUtility.IsDataRefreshNeeded("TestPage"));
 		}

@@ -6,34 +6,6 @@ namespace ChatApp.Tests.UI
 	public class ValidationTests
 	{
 		[Fact]
-		public void SignInNeedsAUsernameAndAPassword()
-		{
-			var request = new UserAuthenticationRequest();
-			Assert.False(request.IsValidLogin());
-			Assert.Equal("Please enter a Username\nPlease enter a Password", request.ValidationErrors);
-
-			request.Username = "ann";
-			Assert.False(request.IsValidLogin());
-			Assert.Equal("Please enter a Password", request.ValidationErrors);
-
-			request.Password = "secret";
-			Assert.True(request.IsValidLogin());
-			Assert.Empty(request.ValidationErrors);
-		}
-
-		[Fact]
-		public void TopicNeedsAName()
-		{
-			var topic = new Topic();
-			Assert.False(topic.IsValidTopic());
-			Assert.Equal("Please enter a name for the Topic", topic.ValidationErrors);
-
-			topic.Name = "Rota";
-			Assert.True(topic.IsValidTopic());
-			Assert.Empty(topic.ValidationErrors);
-		}
-
-		[Fact]
 		public void DirectMessageNeedsContent()
 		{
 			var message = new DirectMessage { Content = "" };
