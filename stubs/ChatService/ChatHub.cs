@@ -1,10 +1,9 @@
 // Stand-in for the chat service's real-time hub: the routes under broadcast/signalr in the protocol
 // that Microsoft.AspNet.SignalR.Client 2.x speaks (negotiate, connect and reconnect over server-sent
-// events or long polling, start, poll, send, ping, abort), carrying the "ChatHub" client calls.
+// events, start, abort), carrying the "ChatHub" client calls.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Threading;
@@ -12,7 +11,6 @@ using System.Threading.Channels;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.WebUtilities;
 
 namespace ChatApp.ChatService
 {
@@ -48,7 +46,7 @@ namespace ChatApp.ChatService
 		public void Map(WebApplication app)
 		{
 			app.Map("broadcast/signalr/{action}", (Func<HttpContext, string, Task>)Handle);
-			// Open streams and polls end with the server rather than holding up its stop.
+			// Open streams end with the server rather than holding up its stop.
 			app.Lifetime.ApplicationStopping.Register(() =>
 			{
 				foreach (var client in clients.Values) client.Queue.Writer.TryComplete();
@@ -75,18 +73,13 @@ namespace ChatApp.ChatService
 				await c.Response.WriteAsJsonAsync(new
 				{
 					Url = c.Request.PathBase + "/broadcast/signalr", ConnectionToken = client.Id, ConnectionId = client.Id, ProtocolVersion = "2.1",
-					KeepAliveTimeout = 2.5 * KeepAlive.TotalSeconds, DisconnectTimeout = 30.0, ConnectionTimeout = 110.0, TransportConnectTimeout = 5.0, TryWebSockets = false, LongPollDelay = 0.0
+					KeepAliveTimeout = 2.5 * KeepAlive.TotalSeconds, DisconnectTimeout = 30.0, ConnectionTimeout = 110.0, TransportConnectTimeout = 5.0, TryWebSockets = false
 				});
-				return;
-			}
-			if (action == "ping")
-			{
-				await c.Response.WriteAsJsonAsync(new { Response = "pong" });
 				return;
 			}
 			if (!clients.TryGetValue(query["connectionToken"].ToString(), out var me))
 			{
-				await Text(c, 400, "Unknown connection.");
+				await Text(c, 400, "No such connection is open on this hub.");
 				return;
 			}
 			switch (action)
@@ -95,27 +88,14 @@ namespace ChatApp.ChatService
 				case "reconnect" when query["transport"] == "serverSentEvents":
 					await Stream(c, me, action == "connect");
 					break;
-				case "connect":
-				case "reconnect":
-					await Write(c, Frame(me, Drain(me), action == "connect"));
-					break;
-				case "poll":
-					await Write(c, Frame(me, await Next(me, TimeSpan.FromSeconds(20), c.RequestAborted) ?? new List<string>(), false));
-					break;
 				case "start":
 					await c.Response.WriteAsJsonAsync(new { Response = "started" });
-					break;
-				case "send":
-					// The hub has no server methods: each call gets its error. The form comes without a content type.
-					string form = await new StreamReader(c.Request.Body).ReadToEndAsync();
-					var call = JsonDocument.Parse(QueryHelpers.ParseQuery(form)["data"].ToString()).RootElement;
-					await c.Response.WriteAsJsonAsync(new { I = call.GetProperty("I").ToString(), E = $"'{call.GetProperty("M")}' method could not be resolved." });
 					break;
 				case "abort":
 					if (clients.TryRemove(me.Id, out _)) me.Queue.Writer.TryComplete();
 					break;
 				default:
-					await Text(c, 404, "Unknown hub action.");
+					await Text(c, 404, "The hub has no such action.");
 					break;
 			}
 		}
@@ -162,12 +142,6 @@ namespace ChatApp.ChatService
 		{
 			await c.Response.WriteAsync("data: " + data + "\n\n");
 			await c.Response.Body.FlushAsync();
-		}
-
-		private static async Task Write(HttpContext c, string json)
-		{
-			c.Response.ContentType = "application/json";
-			await c.Response.WriteAsync(json);
 		}
 
 		private static async Task Text(HttpContext c, int status, string message)

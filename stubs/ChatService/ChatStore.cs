@@ -21,7 +21,7 @@ namespace ChatApp.ChatService
 		}
 	}
 
-	public class Tenant { public Guid TenantID; public string Name, OrganizationName, PrimaryColor, SecondaryColor, TenantLogoURL, SplashImageURL; }
+	public class Tenant { public Guid TenantID; public string Name, PrimaryColor, SecondaryColor; }
 
 	public class Role
 	{
@@ -33,7 +33,7 @@ namespace ChatApp.ChatService
 
 	public class User { public Guid UserID, TenantID, RoleID; public string Username, Password, FirstName, LastName; public int DirectMessageTargetStatusID; }
 
-	public class Group { public Guid GroupID, TenantID; public string Name; public int GroupType; public bool ShowUserList; public List<Guid> Members = new(); }
+	public class Group { public Guid GroupID, TenantID; public string Name; public List<Guid> Members = new(); }
 
 	public class Msg
 	{
@@ -49,7 +49,7 @@ namespace ChatApp.ChatService
 
 	public class Topic : Conversation { public Guid TopicID, GroupID; public string Name; public bool IsPinned, IsArchived, IsDeleted; }
 
-	public class Thread : Conversation { public Guid ThreadID, TenantID, CreatedBy; public List<Guid> Members = new(), ArchivedBy = new(), DeletedBy = new(); }
+	public class Thread : Conversation { public Guid ThreadID, TenantID; public List<Guid> Members = new(), ArchivedBy = new(), DeletedBy = new(); }
 
 	public class Attachment { public Guid AttachmentID; public string File, ContentType; }
 
@@ -58,7 +58,7 @@ namespace ChatApp.ChatService
 		public Guid AnnouncementID, TenantID, CreatedBy;
 		public string Title, Content;
 		public bool IsImportant;
-		public DateTime CreatedOn, UpdatedOn;
+		public DateTime CreatedOn;
 		public DateTime? EndOn;
 		public List<Guid> GroupIDs = new(), ReadBy = new();
 		public List<Attachment> Attachments = new();
@@ -107,10 +107,7 @@ namespace ChatApp.ChatService
 				}
 			}
 			foreach (var a in store.Announcements)
-			{
-				if (a.UpdatedOn == default) a.UpdatedOn = a.CreatedOn;
 				foreach (var u in a.ReadBy) a.Reads[u] = a.CreatedOn;
-			}
 			return store;
 		}
 
@@ -181,7 +178,7 @@ namespace ChatApp.ChatService
 		Role RoleOf(User u) => Roles.First(r => r.RoleID == u.RoleID);
 		User UserByID(Guid id) => Users.First(u => u.UserID == id);
 
-		static object TenantJson(Tenant t) => new { t.TenantID, t.OrganizationName, t.Name, t.PrimaryColor, t.SecondaryColor, t.TenantLogoURL, t.SplashImageURL };
+		static object TenantJson(Tenant t) => new { t.TenantID, t.Name, t.PrimaryColor, t.SecondaryColor };
 
 		object UserJson(User me, User u)
 		{
@@ -190,12 +187,8 @@ namespace ChatApp.ChatService
 			return new
 			{
 				u.UserID, u.FirstName, u.LastName, u.TenantID, TenantName = TenantOf(u).Name, role.RoleName,
-				Permissions = new
-				{
-					role.CanCreateTopics, role.CanPinTopics, role.CanArchiveTopics, role.CanDeleteTopics, role.CanDeleteMessages,
-					MiniumumAuthorityLevelToDirectMessage = role.MinimumAuthorityLevelToDirectMessage
-				},
-				Id = u.Username, RoleAuthorityLevel = role.AuthorityLevel,
+				Permissions = new { role.CanCreateTopics, role.CanPinTopics, role.CanArchiveTopics, role.CanDeleteTopics },
+				RoleAuthorityLevel = role.AuthorityLevel,
 				HasDirectMessageThread = thread != null, DirectMessageThreadID = thread?.ThreadID, u.DirectMessageTargetStatusID
 			};
 		}
@@ -210,11 +203,7 @@ namespace ChatApp.ChatService
 
 		Group GroupFor(User me, Guid id) => Groups.FirstOrDefault(g => g.GroupID == id && g.Members.Contains(me.UserID)) ?? throw NotFound("The group");
 
-		object GroupJson(Group g) => new
-		{
-			g.GroupID, g.TenantID, TenantName = Tenants.First(t => t.TenantID == g.TenantID).Name, g.Name, g.GroupType, g.ShowUserList,
-			ActiveTopicCount = Topics.Count(t => t.GroupID == g.GroupID && !t.IsDeleted && !t.IsArchived)
-		};
+		static object GroupJson(Group g) => new { g.GroupID, g.TenantID, g.Name };
 
 		public object GetGroups(Session s, Guid userID)
 		{
@@ -227,11 +216,8 @@ namespace ChatApp.ChatService
 		public object GetGroupUsers(Session s, Guid id)
 		{
 			var g = GroupFor(s.User, id);
-			return g.Members.Select(UserByID).OrderBy(u => u.FirstName).Select(u =>
-			{
-				var role = RoleOf(u);
-				return new { GroupUserID = Hash(g.GroupID, u.UserID), g.GroupID, GroupName = g.Name, u.UserID, u.FirstName, u.LastName, role.RoleID, role.RoleName, role.AuthorityLevel, u.TenantID };
-			}).ToList();
+			return g.Members.Select(UserByID).OrderBy(u => u.FirstName)
+				.Select(u => new { GroupUserID = Hash(g.GroupID, u.UserID), g.GroupID, u.FirstName, u.LastName, RoleOf(u).RoleName }).ToList();
 		}
 
 		#endregion
@@ -250,9 +236,7 @@ namespace ChatApp.ChatService
 			var older = c.Messages.Take(end).Where(m => !m.IsDeleted).ToList();
 			var items = older.Skip(Math.Max(0, older.Count - (count > 0 ? count.Value : PageSize))).ToList();
 			int remaining = older.Count - items.Count;
-			object paging = remaining > 0
-				? new { PageKey = items[0].MessageID, OriginalRequestDateTime = DateTime.UtcNow, RetrievedMessageCount = items.Count, RemainingMessageCount = remaining }
-				: null;
+			object paging = remaining > 0 ? new { PageKey = items[0].MessageID } : null;
 			return (items, paging);
 		}
 
@@ -288,12 +272,12 @@ namespace ChatApp.ChatService
 			return new
 			{
 				t.TopicID, t.GroupID, t.Name, t.IsPinned, t.IsArchived,
-				CanPinTopic = role.CanPinTopics, CanArchiveTopic = role.CanArchiveTopics && !t.IsArchived,
+				CanPinTopic = role.CanPinTopics,
 				UnreadMessageCount = Unread(me, t), t.IsDeleted, TenantID = me.TenantID, LastPageRetrieved = (Guid?)null,
 				TopicMessages = page.Items.Select(m => new
 				{
 					TopicMessageID = m.MessageID, t.TopicID, Content = m.Text, m.IsDeleted, CreatedOn = m.At, CreatedByUserID = m.By,
-					CreatedByName = NameOf(m.By), IsRead = m.Reads.ContainsKey(me.UserID), ReadOn = m.Reads.TryGetValue(me.UserID, out var on) ? on : (DateTime?)null
+					CreatedByName = NameOf(m.By), IsRead = m.Reads.ContainsKey(me.UserID)
 				}).ToList(),
 				PagingData = page.Paging
 			};
@@ -395,7 +379,7 @@ namespace ChatApp.ChatService
 
 		object ThreadJson(User me, Thread t, (List<Msg> Items, object Paging) page) => new
 		{
-			DirectMessageThreadID = t.ThreadID, CreatedByUserID = t.CreatedBy,
+			DirectMessageThreadID = t.ThreadID,
 			Users = t.Members.Where(id => id != me.UserID).Select(UserByID).Select(u => new
 			{
 				DirectMessageThreadUserID = Hash(t.ThreadID, u.UserID), DirectMessageThreadID = t.ThreadID, u.UserID, u.FirstName, u.LastName, CanDirectMessageUser = CanMessage(me, u)
@@ -403,10 +387,9 @@ namespace ChatApp.ChatService
 			DirectMessages = page.Items.Select(m => new
 			{
 				DirectMessageID = m.MessageID, DirectMessageThreadID = t.ThreadID, Content = m.Text, CreatedOn = m.At, CreatedByUserID = m.By, CreatedByName = NameOf(m.By),
-				IsRead = m.Reads.ContainsKey(me.UserID), ReadOn = m.Reads.TryGetValue(me.UserID, out var on) ? on : (DateTime?)null,
-				ReadByOtherUsersCount = m.Reads.Keys.Count(u => u != m.By), ReadByOtherUsersAll = t.Members.Where(u => u != m.By).All(m.Reads.ContainsKey)
+				IsRead = m.Reads.ContainsKey(me.UserID), ReadByOtherUsersCount = m.Reads.Keys.Count(u => u != m.By), ReadByOtherUsersAll = t.Members.Where(u => u != m.By).All(m.Reads.ContainsKey)
 			}).ToList(),
-			LastPageRetrieved = (Guid?)null, PagingData = page.Paging, t.TenantID, IsArchived = t.ArchivedBy.Contains(me.UserID), HasDirectMessageThread = true
+			LastPageRetrieved = (Guid?)null, PagingData = page.Paging, t.TenantID, IsArchived = t.ArchivedBy.Contains(me.UserID)
 		};
 
 		public object GetThreads(Session s, Guid userID, bool archived)
@@ -442,7 +425,7 @@ namespace ChatApp.ChatService
 			var members = Recipients(me, userIDs);
 			var t = Threads.FirstOrDefault(x => x.TenantID == me.TenantID && x.Members.Count == members.Count && members.All(x.Members.Contains));
 			if (t == null)
-				Threads.Add(t = new Thread { ThreadID = Guid.NewGuid(), TenantID = me.TenantID, CreatedBy = me.UserID, Members = members });
+				Threads.Add(t = new Thread { ThreadID = Guid.NewGuid(), TenantID = me.TenantID, Members = members });
 			t.ArchivedBy.Remove(me.UserID);
 			t.DeletedBy.Remove(me.UserID);
 			return ThreadJson(me, t, Page(t, null, null));
@@ -541,25 +524,16 @@ namespace ChatApp.ChatService
 		Announcement AnnouncementFor(User me, Guid id) =>
 			Announcements.FirstOrDefault(a => a.AnnouncementID == id && Audience(a).Contains(me.UserID)) ?? throw NotFound("The announcement");
 
-		object AttachmentJson(Announcement a, Attachment f, string baseUrl) => new
+		static object AttachmentJson(Announcement a, Attachment f, string baseUrl) => new
 		{
-			f.AttachmentID, a.AnnouncementID, AttachmentFileName = f.File, AzureStorageName = f.File, f.ContentType,
-			SizeInBytes = (int)new FileInfo(Path.Combine(FilesFolder, f.File)).Length,
-			AzureFileURL = $"{baseUrl}files/{f.AttachmentID}/{Uri.EscapeDataString(f.File)}"
+			f.AttachmentID, a.AnnouncementID, AttachmentFileName = f.File, AzureFileURL = $"{baseUrl}files/{f.AttachmentID}/{Uri.EscapeDataString(f.File)}"
 		};
 
-		object AnnouncementJson(User me, Announcement a, string baseUrl)
+		object AnnouncementJson(User me, Announcement a, string baseUrl) => new
 		{
-			var audience = Audience(a).ToList();
-			return new
-			{
-				a.AnnouncementID, a.TenantID, a.Title, a.Content, StartOn = a.CreatedOn, a.EndOn, IsPublished = true, a.IsImportant, IsArchived = false, IsDeleted = false,
-				AudiencePotential = audience.Count, AudienceReached = audience.Count(a.Reads.ContainsKey),
-				a.CreatedOn, CreatedByUserID = a.CreatedBy, CreatedByDisplayName = NameOf(a.CreatedBy), a.UpdatedOn, UpdatedByUserID = a.CreatedBy,
-				IsRead = a.Reads.ContainsKey(me.UserID), ReadOn = a.Reads.TryGetValue(me.UserID, out var on) ? on : (DateTime?)null,
-				a.GroupIDs, Attachments = a.Attachments.Select(f => AttachmentJson(a, f, baseUrl)).ToList()
-			};
-		}
+			a.AnnouncementID, a.TenantID, a.Title, a.Content, a.IsImportant, IsArchived = false, IsDeleted = false, a.CreatedOn, CreatedByDisplayName = NameOf(a.CreatedBy),
+			IsRead = a.Reads.ContainsKey(me.UserID), Attachments = a.Attachments.Select(f => AttachmentJson(a, f, baseUrl)).ToList()
+		};
 
 		public object GetAnnouncements(Session s, Guid userID, string baseUrl)
 		{
@@ -604,7 +578,6 @@ namespace ChatApp.ChatService
 			a.IsImportant = body.IsImportant;
 			a.EndOn = body.EndOn;
 			a.GroupIDs = groups;
-			a.UpdatedOn = DateTime.UtcNow;
 			a.Reads.Clear();
 			Broadcast(Audience(a).Where(u => u != me.UserID), "broadcastNewUpdatedAnnouncement", new object[] { a.AnnouncementID });
 			return AnnouncementJson(me, a, baseUrl);
