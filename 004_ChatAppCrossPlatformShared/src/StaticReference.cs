@@ -19,7 +19,8 @@ namespace ChatApp.CrossPlatform.Shared
 		{
 			string url = "https://chatapi-dev.example/{0}";
 
-			// The setting CHATAPP_API_BASE_URL points the app at another service, e.g. the replacement on this machine.
+			// The setting CHATAPP_API_BASE_URL points the app at another service, e.g. the
+			// replacement on this machine.
 			string configuredUrl = Environment.GetEnvironmentVariable("CHATAPP_API_BASE_URL");
 			if (!string.IsNullOrEmpty(configuredUrl))
 			{
