@@ -80,6 +80,8 @@ namespace ChatApp.CrossPlatform
                                         default(DateTime?);
 
                 var mNewMessagesReceivedFromBroadcast = await BaseProcessor<DirectMessageProcessor>.Instance.Get_Direct_Messages_For_Display_After_Broadcast_API((Guid)DirectMessageThreadID, mMaxDateCreatedOn, App.Instance.CurrentUserID, App.Instance.CurrentUserToken);
+                // A reload that ran alongside another may fetch what that one already added.
+                mNewMessagesReceivedFromBroadcast = mNewMessagesReceivedFromBroadcast?.Where(m => !DirectMessageThread.DirectMessages.Any(x => x.DirectMessageID == m.DirectMessageID)).ToList();
 
                 if (mNewMessagesReceivedFromBroadcast != null && mNewMessagesReceivedFromBroadcast.Any())
                 {

@@ -430,10 +430,6 @@ namespace ChatApp.CrossPlatform
 
         #region Private API Methods 
 
-        /// <summary>
-        /// Unlike the other API calls, this does not check for 401, so an unauthorized send just
-        /// returns null.
-        /// </summary>
         private async Task<DirectMessageThread> Create_DirectMessage(Guid pDirectMessageThreadID, Message pDirectMessage, Guid pUserID, string pCurrentUserToken)
         {
             if (pDirectMessageThreadID != Guid.Empty && pDirectMessage != null)
@@ -442,6 +438,12 @@ namespace ChatApp.CrossPlatform
                 {
                     var mApiClient = new ChatAppApiClient(pCurrentUserToken);
                     ApiClientResponse<DirectMessageThread> mResponse = await DirectMessageContext.Create_DirectMessage(mApiClient, pUserID, pDirectMessageThreadID, pDirectMessage);
+
+                    if (mResponse.HTTPStatusCode == System.Net.HttpStatusCode.Unauthorized)
+                    {
+                        App.Instance.PublishGlobalEvent("Unauthorized");
+                        return null;
+                    }
 
                     if (mResponse.Success)
                     {

@@ -89,6 +89,8 @@ namespace ChatApp.CrossPlatform
                 DateTime? mMaxDateCreatedOn = (Topic.TopicMessages == null || !Topic.TopicMessages.Any()) ? null : (DateTime?)Topic.TopicMessages.Max(x => x.CreatedOn);
 
                 List<TopicMessage> mNewMessagesReceivedFromBroadcast = await BaseProcessor<TopicProcessor>.Instance.Get_Topic_Message_For_Display_After_Broadcast_API(TopicID.Value, mMaxDateCreatedOn, App.Instance.CurrentUserID, App.Instance.CurrentUserToken);
+                // A reload that ran alongside another may fetch what that one already added.
+                mNewMessagesReceivedFromBroadcast = mNewMessagesReceivedFromBroadcast?.Where(m => !Topic.TopicMessages.Any(x => x.TopicMessageID == m.TopicMessageID)).ToList();
 
                 if (mNewMessagesReceivedFromBroadcast != null && mNewMessagesReceivedFromBroadcast.Any())
                 {

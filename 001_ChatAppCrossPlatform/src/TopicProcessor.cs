@@ -406,7 +406,7 @@ namespace ChatApp.CrossPlatform
                         await TopicDbContext.Delete_TopicMessage(pMessageID);
                     }
 
-                    return true;
+                    return mResponse.Success;
                 });
             }
             return false;

@@ -103,14 +103,14 @@ namespace ChatApp.CrossPlatform.Droid
         }
 
         /// <summary>
-        /// On each Add the whole broadcast collection is walked, so messages added earlier are
-        /// added to the list again.
+        /// On each Add only the added messages are put in the list, so earlier ones are not added
+        /// again.
         /// </summary>
         public virtual void BroadcastedDirectMessageCollectionChangedMethod(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.Action == NotifyCollectionChangedAction.Add)
             {
-                foreach (var message in DirectMessageChatPage.BroadcastedMessages)
+                foreach (DirectMessage message in e.NewItems)
                 {
                     var tempDate = FormatTwelveHourTime(new Java.Util.Date(message.CreatedOn.ToUnixTimeMilliseconds()));
                     messagesAdapter.AddToStart(new Message() { CreatedAt = tempDate, Id = message.DirectMessageID.ToString(), Text = message.Content?.TrimEnd('\r', '\n'), User = new User() { Id = message.CreatedByUserID.ToString(), Name = message.CreatedByName } }, true);
@@ -125,23 +125,24 @@ namespace ChatApp.CrossPlatform.Droid
         /// </summary>
         public bool OnSubmit(Java.Lang.ICharSequence input)
         {
+            var previewId = Guid.NewGuid().ToString();
             messagesAdapter.AddToStart(new Message()
             {
                 CreatedAt = FormatTwelveHourTime(new Java.Util.Date()),
-                Id = Guid.NewGuid().ToString(),
+                Id = previewId,
                 Text = input.ToString()?.TrimEnd('\r', '\n'),
                 User = new User() { Id = App.Instance.CurrentUserID.ToString(), Name = App.Instance.CurrentUser.FullName }
             },
                 true);
-            PressedSendButton(input.ToString());
+            PressedSendButton(input.ToString(), previewId);
             return true;
         }
 
         /// <summary>
-        /// async void: errors from sending are not observed by the caller, and the local preview
-        /// stays even if sending fails.
+        /// async void: errors from sending are not observed by the caller; when the send returns
+        /// nothing, the local preview is dropped.
         /// </summary>
-        public async void PressedSendButton(string pContent)
+        public async void PressedSendButton(string pContent, string pPreviewId)
         {
             DirectMessageChatPage.SentAtLeastOneMessage = true;
 
@@ -150,6 +151,10 @@ namespace ChatApp.CrossPlatform.Droid
             if (newMessage != null)
             {
                 DirectMessageChatPage.DirectMessageThread.DirectMessages.Add(newMessage);
+            }
+            else
+            {
+                messagesAdapter.DeleteById(pPreviewId);
             }
         }
 

@@ -144,9 +144,8 @@ namespace ChatApp.CrossPlatform.Droid
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    // Every Add event walks the whole collection, not just e.NewItems, so each
-                    // earlier broadcast is added to the adapter again alongside the new one.
-                    foreach (TopicMessage message in TopicChatPage.BroadcastedMessages)
+                    // Only the added broadcasts, so earlier ones are not added to the adapter again.
+                    foreach (TopicMessage message in e.NewItems)
                     {
                         var created = FormatTwelveHourTime(new Java.Util.Date(message.CreatedOn.ToUnixTimeMilliseconds()));
                         messagesAdapter.AddToStart(
@@ -316,14 +315,15 @@ namespace ChatApp.CrossPlatform.Droid
             }
         }
 
-        private void DeleteMessages(System.Collections.IList pSelectedMessages)
+        private async void DeleteMessages(System.Collections.IList pSelectedMessages)
         {
             foreach (Message message in pSelectedMessages)
             {
-                // The delete call is not awaited, so the row leaves the adapter whatever the
-                // server's result.
-                TopicProcessor.Instance.Delete_TopicMessage(TopicChatPage.TopicID.Value, Guid.Parse(message.Id), App.Instance.CurrentUserToken);
-                messagesAdapter.DeleteById(message.Id);
+                // The row leaves the adapter only when the server deleted the message.
+                if (await TopicProcessor.Instance.Delete_TopicMessage(TopicChatPage.TopicID.Value, Guid.Parse(message.Id), App.Instance.CurrentUserToken))
+                {
+                    messagesAdapter.DeleteById(message.Id);
+                }
             }
             // Backdating the last refresh by seven days makes the topic list look stale, so it
             // reloads the next time it is shown.

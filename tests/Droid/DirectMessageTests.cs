@@ -7,6 +7,7 @@ using Android.Widget;
 using ChatApp.CrossPlatform;
 using ChatApp.CrossPlatform.Droid;
 using ChatApp.CrossPlatform.Shared;
+using ChatApp.Tests.Service;
 using Com.Stfalcon.Chatkit.Messages;
 using Xamarin.Forms;
 using Xunit;
@@ -80,7 +81,8 @@ namespace ChatApp.Tests.Droid
 		[Fact]
 		public void AThreadOpensItsChatWithReadStatusSendingEarlierPagesAndCopying()
 		{
-			var chat = OpenThread(OpenDirectMessages("ben"), "Ann");
+			var page = OpenDirectMessages("ben");
+			var chat = OpenThread(page, "Ann");
 			var list = chat.FindViewById<MessagesList>(Resource.Id.messagesList);
 			var rows = Rows(list);
 			Assert.Equal(10, rows.Length);
@@ -104,6 +106,15 @@ namespace ChatApp.Tests.Droid
 			Assert.Equal("See you Saturday", Rows(list)[0].Text);
 			OnMainThread(() => chat.OnBackPressed());
 			WaitFor(() => OnMainThread(() => ActivityThread.Activities.Count == 1 && Top() is DirectMessageListPage), "the chat closed");
+
+			// A send after the session ended elsewhere drops its preview and ends on the login page.
+			chat = OpenThread(page, "Ann");
+			list = chat.FindViewById<MessagesList>(Resource.Id.messagesList);
+			ChatServiceFixture.SignIn("ben", "another-device").GetAwaiter().GetResult();
+			var input = chat.FindViewById<MessageInput>(Resource.Id.input);
+			OnMainThread(() => { input.InputEditText.Text = "Lost words"; input.Button.PerformClick(); });
+			Assert.Contains("[page] LoginPage", WaitForPrinted("[alert] Session Ended: Your session has been ended from another device."));
+			WaitFor(() => Rows(list).All(r => r.Text != "Lost words"), "the preview dropped");
 		}
 
 		[Fact]

@@ -54,9 +54,12 @@ namespace ChatApp.Tests.Droid
 
 			OnMainThread(() => List.NotifyRowTapped(Items<DirectMessageThread>().ToList().FindIndex(t => t.DirectMessageThreadID == BenAnnCara), null));
 			WaitFor(() => ActivityThread.Activities.LastOrDefault() is DirectMessengerActivity, "the chat activity");
-			string second = "Or Saturday? " + Guid.NewGuid();
+			// Two messages back to back show once each.
+			string second = "Or Saturday? " + Guid.NewGuid(), third = "Or Sunday? " + Guid.NewGuid();
 			await DirectMessageContext.Create_DirectMessage(client, cara.UserID, BenAnnCara, new SharedMessage { Content = second });
-			WaitFor(() => ChatTexts().Contains(second), "the open chat to show the message");
+			await DirectMessageContext.Create_DirectMessage(client, cara.UserID, BenAnnCara, new SharedMessage { Content = third });
+			WaitFor(() => ChatTexts().Contains(third), "the open chat to show the messages");
+			ShownOnceEach(second, third);
 		}
 
 		[Fact]
@@ -88,9 +91,11 @@ namespace ChatApp.Tests.Droid
 
 			OnMainThread(() => List.NotifyRowTapped(0, topics().ToList().FindIndex(t => t.Name == name), null));
 			WaitFor(() => ActivityThread.Activities.LastOrDefault() is TopicMessengerActivity, "the topic chat activity");
-			string text = "Who drives Monday? " + Guid.NewGuid();
+			string text = "Who drives Monday? " + Guid.NewGuid(), next = "Who drives Tuesday? " + Guid.NewGuid();
 			await MessageContext.Create_Message(client, topic.TopicID, new SharedMessage { Content = text });
-			WaitFor(() => ChatTexts().Contains(text), "the open topic chat to show the message");
+			await MessageContext.Create_Message(client, topic.TopicID, new SharedMessage { Content = next });
+			WaitFor(() => ChatTexts().Contains(next), "the open topic chat to show the messages");
+			ShownOnceEach(text, next);
 		}
 
 		[Fact]
@@ -104,8 +109,8 @@ namespace ChatApp.Tests.Droid
 			OnMainThread(() => ActivityThread.Activities.Last().OnBackPressed());
 			WaitFor(() => AppBackgroundedUtility.GetAppIsInBackground(), "the app in the background");
 			new MyFirebaseMessagingService().OnNewToken("renewed-token");
-			Push(2, BenAnnCara, "Cara Singh: Cake in the staff room!");
-			WaitForPrinted(": Cara Singh: Cake in the staff room!");
+			Push(2, BenAnnCara, "Cara Singh: \"Cake\" in the staff room!");
+			WaitForPrinted(": Cara Singh: \"Cake\" in the staff room!");
 
 			NotificationManager.FromContext(null).ActiveNotifications.Last().ContentIntent.Send();
 			WaitForPrinted("[page] DirectMessageChatPage \"Ann, Cara\"");
@@ -124,26 +129,32 @@ namespace ChatApp.Tests.Droid
 			TapPushInBackground(2, Guid.NewGuid(), "A thread since deleted");
 			WaitForPrinted("[alert] Oops: The direct message you are looking for was not found.");
 
-			TapPushInBackground(1, Guid.Parse("60000000-0000-0000-0000-000000000002"), "Fire drill on Friday");
+			// A push may leave out its badge.
+			TapPushInBackground(1, Guid.Parse("60000000-0000-0000-0000-000000000002"), "Fire drill on Friday", null);
 			WaitForPrinted("[page] AnnouncementDetailPage \"Fire drill on Friday\"");
 		}
 
-		void TapPushInBackground(int type, Guid key, string text)
+		void TapPushInBackground(int type, Guid key, string text, string badge = "1")
 		{
 			OnMainThread(() => ActivityThread.Activities.Last().MoveTaskToBack(true));
 			WaitFor(() => AppBackgroundedUtility.GetAppIsInBackground(), "the app in the background");
-			Push(type, key, text);
+			Push(type, key, text, badge);
 			WaitForPrinted("[notification] ");
 			WaitForPrinted(": " + text);
 			NotificationManager.FromContext(null).ActiveNotifications.Last().ContentIntent.Send();
 		}
 
-		static void Push(int type, Guid key, string text) => new MyFirebaseMessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>
+		static void Push(int type, Guid key, string text, string badge = "1")
 		{
-			["pushnotificationinfo"] = $"{{\"notificationtype\": {type}, \"key\": \"{key}\"}}",
-			["badge"] = "1",
-			["message"] = text,
-		}));
+			var data = new Dictionary<string, string>
+			{
+				["pushnotificationinfo"] = $"{{\"notificationtype\": {type}, \"key\": \"{key}\"}}",
+				["message"] = text,
+			};
+			if (badge != null)
+				data["badge"] = badge;
+			new MyFirebaseMessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage(data));
+		}
 
 		[Fact]
 		public void TheRenderersMadeForEntriesLabelsAndImagesApplyTheirEffect()
@@ -202,6 +213,13 @@ namespace ChatApp.Tests.Droid
 		static IEnumerable<T> Items<T>() => ((IEnumerable)List.ItemsSource ?? new T[0]).Cast<T>();
 
 		static void Menu(string text) => ((IButtonController)((RootPageAndroidDetail)App.Instance.MainPage).Master.Descendants().OfType<Button>().Single(b => b.Text == text)).SendClicked();
+
+		/// <summary>Waits out the chat's refreshes, then checks that each text shows exactly once.</summary>
+		static void ShownOnceEach(params string[] texts)
+		{
+			System.Threading.Thread.Sleep(500);
+			Assert.Equal(texts.Select(t => 1), texts.Select(t => ChatTexts().Count(c => c == t)));
+		}
 
 		static List<string> ChatTexts() => OnMainThread(() => Texts(ActivityThread.Activities.Last().FindViewById<MessagesList>(Resource.Id.messagesList)).ToList());
 

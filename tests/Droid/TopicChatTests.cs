@@ -66,9 +66,12 @@ namespace ChatApp.Tests.Droid
 			Assert.Equal("On my way.\n\nTea trolley done.", ((ClipboardManager)activity.GetSystemService(Context.ClipboardService)).Text);
 			Assert.False(copy.IsVisible);
 
-			OnMainThread(() => { Row(list, "On my way.").PerformLongClick(); activity.OnOptionsItemSelected(delete); });
-			Assert.DoesNotContain("On my way.", Texts(list));
-			WaitFor(() => topic.Messages.Last().IsDeleted, "the message deleted on the service");
+			// A nurse's delete of Ben's message is refused and the row stays; her own goes.
+			OnMainThread(() => { Row(list, "Night team: bed 8 needs obs every 2 hours.").PerformLongClick(); Row(list, "On my way.").PerformClick(); activity.OnOptionsItemSelected(delete); });
+			WaitFor(() => !Texts(list).Contains("On my way."), "the row deleted");
+			Assert.Contains("Night team: bed 8 needs obs every 2 hours.", Texts(list));
+			Assert.True(topic.Messages.Last().IsDeleted);
+			Assert.DoesNotContain(topic.Messages, m => m.Text == "Night team: bed 8 needs obs every 2 hours." && m.IsDeleted);
 
 			// Back clears a selection first, then closes the activity and the modal page.
 			OnMainThread(() => { Row(list, "Tea trolley done.").PerformLongClick(); activity.OnBackPressed(); });

@@ -1,4 +1,4 @@
-using System.Text;
+using Newtonsoft.Json.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -37,23 +37,18 @@ namespace ChatApp.CrossPlatform.Droid.Dependencies
 
                 var body = string.Empty;
 
-                var sb = new StringBuilder();
+                // A key the push leaves out reads as absent (null).
+                message.Data.TryGetValue("pushnotificationinfo", out var pushnotificationinfo);
+                message.Data.TryGetValue("badge", out var badge);
+                message.Data.TryGetValue("message", out var uimessage);
 
-                // The Data indexer throws if a key is missing, so every push must carry all three
-                // keys.
-                var pushnotificationinfo = message.Data["pushnotificationinfo"];
-                var badge = message.Data["badge"];
-                var uimessage = message.Data["message"];
-
-                // Builds a JSON-like string by concatenation; pushnotificationinfo and badge go in
-                // raw, and a quote in the message text breaks the result.
-                sb.Append("{");
-
-                sb.Append("\"pushnotificationinfo\": " + pushnotificationinfo);
-                sb.Append(", \"badge\": " + badge);
-                sb.Append(", \"message\": \"" + uimessage + "\"");
-
-                sb.Append("}");
+                // Built with the JSON library; pushnotificationinfo and badge hold JSON of their own.
+                var parameters = new JObject
+                {
+                    ["pushnotificationinfo"] = pushnotificationinfo == null ? null : JToken.Parse(pushnotificationinfo),
+                    ["badge"] = badge == null ? null : JToken.Parse(badge),
+                    ["message"] = uimessage
+                };
 
                 var notification = message.GetNotification();
 
@@ -64,10 +59,10 @@ namespace ChatApp.CrossPlatform.Droid.Dependencies
                 }
                 else
                 {
-                    body = message.Data["message"];
+                    body = uimessage;
                 }
 
-                SendNotification(title, body, sb.ToString());
+                SendNotification(title, body, parameters.ToString());
             }
         }
 
