@@ -131,10 +131,9 @@ namespace ChatApp.CrossPlatform
                 }
 
 
-                // OrderBy on a bool puts false first, so important announcements sort after
-                // ordinary ones, each oldest first by CreatedOn.
-                Grouping<string, Announcement> mUnreadAnnouncementGroup = new Grouping<string, Announcement>("Unread Announcements", mUnreadAnnouncements.OrderBy(x => x.IsImportant).ThenBy(x => x.CreatedOn));
-                Grouping<string, Announcement> mReadAnnouncementGroup = new Grouping<string, Announcement>("Read Announcements", mReadAnnouncements.OrderBy(x => x.IsImportant).ThenBy(x => x.CreatedOn));
+                // Important announcements first, each newest first by CreatedOn.
+                Grouping<string, Announcement> mUnreadAnnouncementGroup = new Grouping<string, Announcement>("Unread Announcements", mUnreadAnnouncements.OrderByDescending(x => x.IsImportant).ThenByDescending(x => x.CreatedOn));
+                Grouping<string, Announcement> mReadAnnouncementGroup = new Grouping<string, Announcement>("Read Announcements", mReadAnnouncements.OrderByDescending(x => x.IsImportant).ThenByDescending(x => x.CreatedOn));
 
                 mListViewGroups.Add(mUnreadAnnouncementGroup);
                 mListViewGroups.Add(mReadAnnouncementGroup);

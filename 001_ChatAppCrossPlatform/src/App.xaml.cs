@@ -135,10 +135,10 @@ namespace ChatApp.CrossPlatform
      
         public void Logout(AlertModel pAlert = null)
         {
-            // Pages are refreshed while IsAuthenticated is still true, before the login page
-            // replaces MainPage.
-            DataRefreshUtility.RefreshAllPages();
             IsAuthenticated = false;
+            DataRefreshUtility.RefreshAllPages();
+            // The hub connection carries this token; the next sign-in builds one with its own.
+            ChatHubConnection?.Stop();
             CurrentUserToken = null;
             Settings.Session_AccessToken = null;
             DisplayLoginPage(null, pAlert);
@@ -416,7 +416,9 @@ namespace ChatApp.CrossPlatform
                 // runs on the main thread.
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Instance.Logout(SharedHelper.GetAlertSessionEnded());
+                    // A 401 that a request on its way gets after a log out ends no session.
+                    if (Instance.IsAuthenticated)
+                        Instance.Logout(SharedHelper.GetAlertSessionEnded());
                 });
             });
         }

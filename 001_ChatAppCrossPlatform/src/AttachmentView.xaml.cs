@@ -40,8 +40,6 @@ namespace ChatApp.CrossPlatform
              */
             TapGestureRecognizer lTapGetureRecognizer = new TapGestureRecognizer();
 
-            // If anything awaited in this handler throws, mPresentingAttachment stays true and
-            // later taps are ignored.
             lTapGetureRecognizer.Tapped += async (s, e) =>
             {
                 /*
@@ -80,15 +78,25 @@ namespace ChatApp.CrossPlatform
                      */
                     if (mLocalStoredFile == null)
                     {
-                        /*
-                        * Download the file to this machine.
-                        */
-                        await LocalStorageUtility.DownloadRemoteFile(new Uri(mAttachment.AzureFileURL), lFileURI);
+                        try
+                        {
+                            /*
+                            * Download the file to this machine.
+                            */
+                            await LocalStorageUtility.DownloadRemoteFile(new Uri(mAttachment.AzureFileURL), lFileURI);
 
-                        /*
-                        * Insert a LocalDownload for that attachment ID and the file location.
-                        */
-                        await BaseProcessor<AttachmentProcessor>.Instance.Insert_LocalDownload(mAttachment.AttachmentID, lFileURI.AbsolutePath);
+                            /*
+                            * Insert a LocalDownload for that attachment ID and the file location.
+                            */
+                            await BaseProcessor<AttachmentProcessor>.Instance.Insert_LocalDownload(mAttachment.AttachmentID, lFileURI.AbsolutePath);
+                        }
+                        catch (Exception)
+                        {
+                            /*
+                            * No file of that name is kept from a failed download, so presenting it ends in "Unable to view attachment".
+                            */
+                            System.IO.File.Delete(lFileURI.AbsolutePath);
+                        }
                     }
 
                     /*

@@ -11,8 +11,7 @@ namespace ChatApp.CrossPlatform
 
 		/// <summary>
 		/// Returns the server's data on success, a response flagged IsVersionError when a
-		/// successful reply carries no data and its message mentions "apiversion" in any case, and
-		/// null otherwise.
+		/// failed reply's message mentions "apiversion" in any case, and null otherwise.
 		/// </summary>
 		public async Task<UserAuthenticationResponse> Authenticate(UserAuthenticationRequest pAuthenticationRequest)
 		{
@@ -27,9 +26,9 @@ namespace ChatApp.CrossPlatform
 				{
 					if (mResponse.Data != null)
 						return mResponse.Data.Value;
-					else if (mResponse.Message != null && mResponse.Message.ToLower().Contains("apiversion"))
-						return new UserAuthenticationResponse() { IsVersionError = true };
 				}
+				else if (mResponse.Message != null && mResponse.Message.ToLower().Contains("apiversion"))
+					return new UserAuthenticationResponse() { IsVersionError = true };
 
 				return null;
 			});

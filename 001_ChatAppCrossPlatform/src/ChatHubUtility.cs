@@ -9,8 +9,8 @@ namespace ChatApp.CrossPlatform
     {
         public static void ConfirmConnection()
         {
-            // Builds a new connection only when none exists or it is fully disconnected;
-            // connecting or reconnecting states are left alone.
+            // Builds a new connection only when none exists or it is fully disconnected, as
+            // Logout leaves it; connecting or reconnecting states are left alone.
             if (App.Instance.ChatHubConnection == null || App.Instance.ChatHubConnection.State == ConnectionState.Disconnected)
             {
                 ConnectToChatHub();

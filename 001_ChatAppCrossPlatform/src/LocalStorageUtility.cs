@@ -17,9 +17,7 @@ namespace ChatApp.CrossPlatform
             HttpClient mHttpClient = new HttpClient();
             var mStreamAsync = mHttpClient.GetStreamAsync(pSourceURI);
 
-            // .Result blocks the calling thread until the response stream is available; download
-            // failures surface as an AggregateException.
-            using (var mInputStream = mStreamAsync.Result)
+            using (var mInputStream = await mStreamAsync)
             {
                 // Both streams are disposed after the copy, which also flushes the output file.
                 using (var mOutputStream = mDataStorage.OpenWriteFileStream(pDestinationURI))

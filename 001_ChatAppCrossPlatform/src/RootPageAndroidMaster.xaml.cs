@@ -28,6 +28,9 @@ namespace ChatApp.CrossPlatform
             // Cancel leaves the session and the current page untouched.
             if (mResult)
             {
+                // Signed out here already, as the service clears the token below: a 401 that
+                // another request gets then is no session ended elsewhere.
+                App.Instance.IsAuthenticated = false;
                 // Runs before the local logout, so the current token is still available to pass
                 // on. If this call throws, the local logout below never runs.
                 await AuthenticationProcessor.Instance.Logout(App.Instance.CurrentUserToken);

@@ -96,7 +96,7 @@ namespace ChatApp.ChatService
 		{
 			IResult Run(HttpContext c, Func<Session, object> handler) => Api(store, c, handler);
 
-			app.MapPost("tokens", (HttpContext c, LoginRequest r) => Api(store, c, s => store.Login(r), false));
+			app.MapPost("tokens", (HttpContext c, LoginRequest r) => Api(store, c, s => store.Login(r, c.Request.Headers["ApiVersion"]), false));
 			app.MapPost("tokens/clear", (HttpContext c) => Run(c, s => store.SignOut(s)));
 			app.MapPost("users/devices", (HttpContext c, DeviceInfo d) => Run(c, s => store.UpdateDevice(s, d)));
 			app.MapGet("users/{id:guid}", (HttpContext c, Guid id) => Run(c, s => store.GetUser(s, id)));

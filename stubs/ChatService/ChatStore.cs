@@ -78,6 +78,8 @@ namespace ChatApp.ChatService
 		public static readonly JsonSerializerOptions Json = new() { IncludeFields = true, PropertyNameCaseInsensitive = true };
 
 		public int TokenLifetimeMinutes = 720, PageSize = 10, MaxUnfilteredTargets = 50;
+		/// <summary>The lowest ApiVersion header a sign-in may send.</summary>
+		public string MinimumApiVersion = "0.0";
 		public List<Tenant> Tenants = new();
 		public List<Role> Roles = new();
 		public List<User> Users = new();
@@ -118,8 +120,10 @@ namespace ChatApp.ChatService
 
 		#region Sessions
 
-		public object Login(LoginRequest request)
+		public object Login(LoginRequest request, string apiVersion)
 		{
+			if (Version.TryParse(apiVersion, out var version) && version < Version.Parse(MinimumApiVersion))
+				throw new ApiError(400, $"The apiversion {apiVersion} is older than {MinimumApiVersion}, the oldest this service takes.");
 			var accounts = Users.Where(u => string.Equals(u.Username, request?.Username?.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
 			if (accounts.Count == 0 || accounts.Any(u => u.Password != request.Password))
 				throw new ApiError(400, "The username or password is incorrect.");

@@ -6,6 +6,7 @@ using ChatApp.CrossPlatform.Droid;
 using ChatApp.CrossPlatform.Integration.ChatAppApiClient;
 using ChatApp.CrossPlatform.Integration.ChatAppApiClient.Context;
 using ChatApp.CrossPlatform.Shared;
+using ChatApp.Tests.Service;
 using Xamarin.Forms;
 using Xunit;
 
@@ -20,6 +21,10 @@ namespace ChatApp.Tests.Droid
 		static readonly Guid Northside = Guid.Parse("10000000-0000-0000-0000-000000000001");
 		static readonly Guid Rota = Guid.Parse("60000000-0000-0000-0000-000000000001"), FireDrill = Guid.Parse("60000000-0000-0000-0000-000000000002"),
 			RotaFile = Guid.Parse("61000000-0000-0000-0000-000000000001");
+
+		readonly ChatServiceFixture service;
+
+		public AnnouncementTests(ChatServiceFixture service) => this.service = service;
 
 		static AnnouncementListPage ListPage() => (AnnouncementListPage)((NavigationPage)((MasterDetailPage)App.Instance.MainPage).Detail).CurrentPage;
 
@@ -56,7 +61,9 @@ namespace ChatApp.Tests.Droid
 		[Fact]
 		public void TheListShowsUnreadAndReadFromTheServiceAndPullToRefreshReplacesTheCache()
 		{
-			SignInAndWaitForShown("cara", "Unread Announcements: New rota from March, Fire drill on Friday | Read Announcements: You have 0 read announcements");
+			// Important ones first, then newest first: both of Cara's are important (Gus's important rota
+			// comes before his newer parking notice in the attachment test).
+			SignInAndWaitForShown("cara", "Unread Announcements: Fire drill on Friday, New rota from March | Read Announcements: You have 0 read announcements");
 			Assert.Equal(2, App.Database.Table<Announcement>().Where(a => a.TenantID == Northside).CountAsync().Result);
 			OnMainThread(() => List().NotifyRowTapped(1, 0));
 			Assert.Empty(OnMainThread(() => ListPage().Navigation.ModalStack));
@@ -74,7 +81,7 @@ namespace ChatApp.Tests.Droid
 		[Fact]
 		public void TappingAnAnnouncementShowsItAndMarksItRead()
 		{
-			SignInAndWaitForShown("dan", "Unread Announcements: New rota from March, Fire drill on Friday | Read Announcements: You have 0 read announcements");
+			SignInAndWaitForShown("dan", "Unread Announcements: Fire drill on Friday, New rota from March | Read Announcements: You have 0 read announcements");
 			var detail = Open("Fire drill on Friday");
 			OnMainThread(() =>
 			{
@@ -99,9 +106,19 @@ namespace ChatApp.Tests.Droid
 			var attachment = OnMainThread(() => detail.FindByName<StackLayout>("AttachmentStackLayout").Children.Cast<AttachmentView>().Single());
 			void Tap() => OnMainThread(() => ((TapGestureRecognizer)attachment.FindByName<Frame>("AttachmentFrame").GestureRecognizers.Single()).SendTapped(attachment));
 
-			// A longer file of that name, left in Downloads by an earlier install, is replaced.
 			string file = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, "rota.txt");
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
+
+			// A download that fails ends in "Unable to view attachment", not in a file of that name
+			// already in Downloads, and the next tap is not ignored.
+			File.WriteAllText(file, "older");
+			var served = service.Host.Store.Announcements.SelectMany(a => a.Attachments).Single(f => f.AttachmentID == RotaFile);
+			served.File = "gone.txt";
+			Tap();
+			WaitForPrinted("[toast] Unable to view attachment");
+			served.File = "rota.txt";
+
+			// A longer file of that name, left in Downloads by an earlier install, is replaced.
 			File.WriteAllText(file, new string('x', 1000));
 			Tap();
 			WaitForPrinted("[view] content://com.app.lanvovan.fileprovider/external_files/Download/rota.txt text/plain");

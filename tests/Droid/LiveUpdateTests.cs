@@ -42,6 +42,11 @@ namespace ChatApp.Tests.Droid
 		[Fact]
 		public async Task AnotherUsersDirectMessageReachesTheThreadListAndTheOpenChat()
 		{
+			// Ben signs in after another user logged out in the same process: the hub is his.
+			SignInWithHub("dan");
+			ClearPrinted();
+			OnMainThread(() => Menu("Log Out"));
+			WaitForPrinted("[page] LoginPage");
 			SignInWithHub("ben");
 			var cara = await ChatServiceFixture.SignIn("cara", "phone-3");
 			var client = new ChatAppApiClient(cara.UserToken);

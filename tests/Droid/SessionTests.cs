@@ -65,12 +65,26 @@ namespace ChatApp.Tests.Droid
 		}
 
 		[Fact]
-		public void SignInRefusesEmptyFieldsAndAWrongPassword()
+		public void SignInRefusesEmptyFieldsAWrongPasswordAndAnOutdatedApp()
 		{
 			SignIn("", password: "");
 			WaitForPrinted("[alert] Error: Please enter a Username\nPlease enter a Password");
 			SignIn("ben", password: "wrong");
 			WaitForPrinted("[alert] Login Failed: Please make sure your user name and password are correct and try again.");
+			Assert.IsType<LoginPage>(Login);
+
+			// A service that needs a newer app than this one asks for the update.
+			string minimum = service.Host.Store.MinimumApiVersion;
+			service.Host.Store.MinimumApiVersion = "99.0";
+			try
+			{
+				SignIn("ben");
+				WaitForPrinted("[alert] Login Failed: An updated version of");
+			}
+			finally
+			{
+				service.Host.Store.MinimumApiVersion = minimum;
+			}
 			Assert.IsType<LoginPage>(Login);
 		}
 
@@ -148,6 +162,8 @@ namespace ChatApp.Tests.Droid
 		{
 			SignInToRoot("ben", rememberMe: true);
 			string token = App.Instance.CurrentUserToken;
+			// Logged out while the group list's refresh is on its way: the 401 it may get is no "Session Ended".
+			Tap(Root.Master, "Chat");
 			LogOut();
 			Assert.Contains("[alert] Log Out: Are you sure you want to log out?", WaitForPrinted("[page] LoginPage"));
 			Assert.False(service.Host.Store.IsLive(token));
@@ -156,6 +172,7 @@ namespace ChatApp.Tests.Droid
 			OnMainThread(() => ActivityThread.Activities.Single().MoveTaskToBack(true));
 			Launch();
 			Assert.False(OnMainThread(() => App.Instance.IsAuthenticated));
+			Assert.DoesNotContain("Session Ended", WaitForPrinted("[page] LoginPage"));
 			Relaunch();
 			Assert.DoesNotContain("RootPage", WaitForPrinted("[page] LoginPage"));
 		}
