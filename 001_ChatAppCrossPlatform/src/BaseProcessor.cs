@@ -11,6 +11,9 @@ namespace ChatApp.CrossPlatform
 	public class BaseProcessor<T> where T : class, new()
 	{
 		protected TaskQueue TaskQueue = new TaskQueue(3);
+		// A list's refresh deletes its rows and inserts them again: one refresh's delete and insert
+		// end before another's begin, so that two at once do not insert the same row twice.
+		protected TaskQueue ReplaceQueue = new TaskQueue(1);
 
 		private static T _Instance;
 		/// <summary>

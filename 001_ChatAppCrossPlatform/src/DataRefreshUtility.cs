@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ChatApp.CrossPlatform.Shared;
 
 namespace ChatApp.CrossPlatform
@@ -19,8 +20,16 @@ namespace ChatApp.CrossPlatform
         private Dictionary<string, DateTime> mLastRefreshDictionary = new Dictionary<string, DateTime>();
 
 
+        /// <summary>
+        /// A page keyed per group, e.g. "TopicListPage" and the group's ID, takes the time set for
+        /// the page's own key.
+        /// </summary>
         public static void SetLastRefreshDateTime(string pModelIdentifier, DateTime pDateTime)
         {
+            foreach (string lModelIdentifier in Instance.mLastRefreshDictionary.Keys.Where(x => x.StartsWith(pModelIdentifier)).ToList())
+            {
+                Instance.mLastRefreshDictionary[lModelIdentifier] = pDateTime;
+            }
             Instance.mLastRefreshDictionary[pModelIdentifier] = pDateTime;
         }
 

@@ -54,17 +54,21 @@ namespace ChatApp.CrossPlatform
 
                     if (mResponse.Success)
                     {
-                        // Runs only on success, so a failed or unauthorized call keeps the
-                        // existing local threads.
-                        var mPhoneDbDirectMessagesCleared = await DirectMessageDbContext.DeleteDirectMessageThreads(pTenantID, pIsArchived);
-
-                        // The local threads for this tenant and archive state are deleted before
-                        // this check. A successful response with no threads therefore leaves the
-                        // local list empty rather than stale, and an empty list is never inserted.
-                        if (mPhoneDbDirectMessagesCleared && mResponse.Data.Value != null && mResponse.Data.Value.Any())
+                        await ReplaceQueue.Enqueue_Async(async () =>
                         {
-                            await DirectMessageDbContext.InsertDirectMessageThreads(mResponse.Data.Value, pTenantID, pIsArchived);
-                        }
+                            // Runs only on success, so a failed or unauthorized call keeps the
+                            // existing local threads.
+                            var mPhoneDbDirectMessagesCleared = await DirectMessageDbContext.DeleteDirectMessageThreads(pTenantID, pIsArchived);
+
+                            // The local threads for this tenant and archive state are deleted before
+                            // this check. A successful response with no threads therefore leaves the
+                            // local list empty rather than stale, and an empty list is never inserted.
+                            if (mPhoneDbDirectMessagesCleared && mResponse.Data.Value != null && mResponse.Data.Value.Any())
+                            {
+                                await DirectMessageDbContext.InsertDirectMessageThreads(mResponse.Data.Value, pTenantID, pIsArchived);
+                            }
+                            return true;
+                        });
                     }
 
                     // Published on both success and non-401 failure, so listeners should re-read

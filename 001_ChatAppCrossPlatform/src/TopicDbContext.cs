@@ -15,13 +15,13 @@ namespace ChatApp.CrossPlatform
         //We use this syntax as we're using _AutoScroll_Up_Down behaviour for message listview and we're processing the messages
         //in descending order createdby desc and NOT ascending createdby asc after we receive the collection from database
         #region Get
-        public static async Task<List<Topic>> Topics(Guid pTenantID, bool pIsArchived = false)
+        public static async Task<List<Topic>> Topics(Guid pGroupID, Guid pTenantID, bool pIsArchived = false)
         {
             if (pTenantID != Guid.Empty)
             {
                 // Deleted topics are always excluded, and only those whose archive flag matches
                 // pIsArchived are returned.
-                var mTopics = await App.Database.Table<Topic>().Where(x => x.TenantID == pTenantID && x.IsDeleted == false && x.IsArchived == pIsArchived).ToListAsync();
+                var mTopics = await App.Database.Table<Topic>().Where(x => x.TenantID == pTenantID && x.GroupID == pGroupID && x.IsDeleted == false && x.IsArchived == pIsArchived).ToListAsync();
 
                 if (mTopics != null && mTopics.Any())
                 {
@@ -41,7 +41,7 @@ namespace ChatApp.CrossPlatform
                     return mTopics;
                 }
 
-                // A tenant with no matching topics yields null, the same as an empty tenant key.
+                // A group with no matching topics yields null, the same as an empty tenant key.
                 return null;
             }
 
@@ -246,19 +246,13 @@ namespace ChatApp.CrossPlatform
         }
 
         /// <summary>
-        /// Read-modify-write without a transaction, so two concurrent increments can lose one.
+        /// One UPDATE adds one to the stored count, so two concurrent increments both count.
         /// </summary>
         public static async Task<bool> IncrementUnreadMessageCount(Guid pTopicID)
         {
             if (pTopicID != Guid.Empty)
             {
-                var mTopic = await App.Database.Table<Topic>().Where(x => x.TopicID == pTopicID).FirstOrDefaultAsync();
-
-                if (mTopic != null)
-                {
-                    mTopic.UnreadMessageCount = mTopic.UnreadMessageCount + 1;
-                    await App.Database.UpdateAsync(mTopic);
-                }
+                await App.Database.ExecuteAsync("UPDATE Topic SET UnreadMessageCount = UnreadMessageCount + 1 WHERE TopicID = ?", pTopicID);
 
                 return true;
             }
@@ -307,13 +301,13 @@ namespace ChatApp.CrossPlatform
         #endregion
 
         #region Delete
-        public static async Task<bool> DeleteTopics(Guid pTenantID, bool pIsArchived = false)
+        public static async Task<bool> DeleteTopics(Guid pGroupID, Guid pTenantID, bool pIsArchived = false)
         {
             if (pTenantID != Guid.Empty)
             {
                 // Unlike Topics, this also picks up topics flagged deleted, as long as the archive
                 // flag matches.
-                var mTopicsToDelete = await App.Database.Table<Topic>().Where(x => x.TenantID == pTenantID && x.IsArchived == pIsArchived).ToListAsync();
+                var mTopicsToDelete = await App.Database.Table<Topic>().Where(x => x.TenantID == pTenantID && x.GroupID == pGroupID && x.IsArchived == pIsArchived).ToListAsync();
                 if (mTopicsToDelete != null && mTopicsToDelete.Any())
                 {
                     foreach (var topic in mTopicsToDelete)

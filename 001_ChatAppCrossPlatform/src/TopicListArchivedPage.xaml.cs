@@ -176,7 +176,7 @@ namespace ChatApp.CrossPlatform
 
         public async Task ReloadData()
         {
-            List<Topic> mTopics = await BaseProcessor<TopicProcessor>.Instance.Get_GroupTopics(pTenantID: App.Instance.Tenant.TenantID, pIsArchived: true);
+            List<Topic> mTopics = await BaseProcessor<TopicProcessor>.Instance.Get_GroupTopics(pGroupID: mGroup.GroupID, pTenantID: App.Instance.Tenant.TenantID, pIsArchived: true);
 
             if (mTopics != null && mTopics.Count > 0)
             {
@@ -216,11 +216,12 @@ namespace ChatApp.CrossPlatform
         }
 
         /// <summary>
-        /// This key scopes the refresh timestamp to this page, apart from other pages' timestamps.
+        /// This key scopes the refresh timestamp to this page and its group, apart from other pages'
+        /// and groups' timestamps.
         /// </summary>
         private string DataRefreshIdentifier()
         {
-            return "TopicListArchivedPage";
+            return "TopicListArchivedPage" + mGroup.GroupID;
         }
 
         #endregion

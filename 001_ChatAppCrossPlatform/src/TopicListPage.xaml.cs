@@ -13,15 +13,6 @@ namespace ChatApp.CrossPlatform
 {
     public partial class TopicListPage : ContentPage, INavigable, IConnectivity, IRefreshable
     {
-        #region "Public Properties & Variables"
-
-        /// <summary>
-        /// Static, so it outlives each page instance and lets a new page tell whether the group
-        /// changed since the last one.
-        /// </summary>
-        public static Guid LastGroupIDRetrieved { get; set; }
-
-        #endregion
         #region "Private Properties & Variables"
 
         private Group mGroup = null;
@@ -36,17 +27,7 @@ namespace ChatApp.CrossPlatform
         {
             InitializeComponent();
 
-            // Switching to another group backdates the refresh time by seven days, because every
-            // group shares the one "TopicListPage" key. Without it, a recent refresh of the
-            // previous group would stop OnAppearing from fetching this group's topics. On the
-            // first page since launch the ID is still Guid.Empty, so nothing is backdated.
-            if (LastGroupIDRetrieved != Guid.Empty && LastGroupIDRetrieved != pGroup.GroupID)
-            {
-                DataRefreshUtility.SetLastRefreshDateTime(DataRefreshIdentifier(), DateTime.UtcNow.AddDays(-7));
-            }
-
             mGroup = pGroup;
-            LastGroupIDRetrieved = pGroup.GroupID;
 
             SetupInterface();
         }
@@ -55,7 +36,7 @@ namespace ChatApp.CrossPlatform
         {
             base.OnAppearing();
 
-            // Cached topics are shown first, and a server refresh follows only when the shared
+            // Cached topics are shown first, and a server refresh follows only when the group's
             // refresh key says it is due.
             await ReloadData();
 
@@ -178,7 +159,7 @@ namespace ChatApp.CrossPlatform
 
         public async Task ReloadData()
         {
-            List<Topic> mTopics = await TopicProcessor.Instance.Get_GroupTopics(App.Instance.Tenant.TenantID);
+            List<Topic> mTopics = await TopicProcessor.Instance.Get_GroupTopics(mGroup.GroupID, App.Instance.Tenant.TenantID);
 
             // All ListView and empty-view changes are made on the main thread, since the awaited
             // fetch may resume elsewhere.
@@ -245,7 +226,7 @@ namespace ChatApp.CrossPlatform
 
         private string DataRefreshIdentifier()
         {
-            return "TopicListPage";
+            return "TopicListPage" + mGroup.GroupID;
         }
 
         #endregion

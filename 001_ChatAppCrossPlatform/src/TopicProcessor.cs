@@ -21,15 +21,15 @@ namespace ChatApp.CrossPlatform
         #region Get
 
         /// <summary>
-        /// Reads cached topics for a tenant; archived and active topics are separate sets selected
-        /// by pIsArchived.
+        /// Reads cached topics for a group of a tenant; archived and active topics are separate sets
+        /// selected by pIsArchived.
         /// </summary>
-        public async Task<List<Topic>> Get_GroupTopics(Guid pTenantID, bool pIsArchived = false)
+        public async Task<List<Topic>> Get_GroupTopics(Guid pGroupID, Guid pTenantID, bool pIsArchived = false)
         {
             if (pTenantID != Guid.Empty)
             {
                 List<Topic> mTopics = new List<Topic>();
-                return await TopicDbContext.Topics(pTenantID, pIsArchived);
+                return await TopicDbContext.Topics(pGroupID, pTenantID, pIsArchived);
             }
             return null;
         }
@@ -61,14 +61,18 @@ namespace ChatApp.CrossPlatform
 
                     if (mResponse.Success)
                     {
-                        //Clear table
-                        bool mPhoneDbTopicsCleared = await TopicDbContext.DeleteTopics(pTenantID, pIsArchived);
-
-                        //Save retrieved topic & message to phone db
-                        if (mPhoneDbTopicsCleared)
+                        await ReplaceQueue.Enqueue_Async(async () =>
                         {
-                            await TopicDbContext.InsertTopics(mResponse.Data.Value, pTenantID);
-                        }
+                            //Clear table
+                            bool mPhoneDbTopicsCleared = await TopicDbContext.DeleteTopics(pGroupID, pTenantID, pIsArchived);
+
+                            //Save retrieved topic & message to phone db
+                            if (mPhoneDbTopicsCleared)
+                            {
+                                await TopicDbContext.InsertTopics(mResponse.Data.Value, pTenantID);
+                            }
+                            return true;
+                        });
                     }
 
                     //Signal download completion
@@ -144,10 +148,10 @@ namespace ChatApp.CrossPlatform
                         //Save retrieved topic & message to phone db
                         if ((mResponse.Data != null) && (mResponse.Data.Value != null) && (mResponse.Data.Value.TopicMessages.Any()))
                         {
-                            Task<bool> mPhoneDbUpdatedSuccessfully = TopicDbContext.InsertTopicMessages(mResponse.Data.Value.TopicMessages);
+                            bool mPhoneDbUpdatedSuccessfully = await TopicDbContext.InsertTopicMessages(mResponse.Data.Value.TopicMessages);
                             // Each broadcast message bumps the topic's unread count by one,
                             // whatever number of messages arrived.
-                            Task<bool> mIncrementedSuccessfully = TopicDbContext.IncrementUnreadMessageCount(mResponse.Data.Value.TopicID);
+                            bool mIncrementedSuccessfully = await TopicDbContext.IncrementUnreadMessageCount(mResponse.Data.Value.TopicID);
                         }
                     }
 

@@ -24,6 +24,8 @@ namespace ChatApp.Tests.Droid
 		public void ThreadsShowUnreadCountsAndTheArchiveActionMovesOneToTheArchivedList()
 		{
 			var page = OpenDirectMessages("ben");
+			// Two refreshes at once, as a pull during the list's own refresh, both replace the stored threads.
+			OnMainThread(() => { page.FindByName<ListView>("ListView").RefreshCommand.Execute(null); page.FindByName<ListView>("ListView").RefreshCommand.Execute(null); });
 			Func<DirectMessageThread, bool> dan = t => t.RecipientNames == "Dan";
 			WaitForRow(page, dan);
 			Assert.True(OnMainThread(() => ((ViewCell)Cell(page, dan)).View.Descendants().OfType<Label>().Any(l => l.IsVisible && l.Text == "1")));

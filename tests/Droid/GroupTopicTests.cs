@@ -39,6 +39,9 @@ namespace ChatApp.Tests.Droid
 		{
 			OpenGroups("ben");
 			OpenTopics("Ward A");
+			// Refreshes at once (the processor runs three at a time), as pulls during the list's own refresh, each replace the stored topics.
+			OnMainThread(() => { List().RefreshCommand.Execute(null); List().RefreshCommand.Execute(null); List().RefreshCommand.Execute(null); });
+			WaitForTopics("Ward A");
 			Assert.Equal(new[] { "Supplies", "Handover notes" }, OnMainThread(() => Names()));
 			Assert.Equal("Topics in Ward A", OnMainThread(() => Header()));
 
@@ -140,14 +143,22 @@ namespace ChatApp.Tests.Droid
 			AddTopic("Stale check");
 			OpenGroups("ann");
 			OpenTopics("Ward A");
+			Tool("archive.gif");
+			WaitForTopics("Ward A", archived: true);
 			Back();
-			// All groups share the topic list's refresh time: another group's list refreshes at once.
+			Back();
+			// Each group keeps its own refresh time: another group's lists refresh at once, and each list shows its group's topics only.
 			OpenTopics("Night Shift");
 			Assert.Contains("Stale check", OnMainThread(() => Names()));
 			Assert.DoesNotContain("Supplies", OnMainThread(() => Names()));
 			Tool("archive.gif");
 			WaitForTopics("Night Shift", archived: true);
 			Back();
+			Back();
+			// Opened again soon after, a group's list still shows its own topics.
+			OpenTopics("Ward A");
+			Back();
+			OpenTopics("Night Shift");
 
 			// Archiving marks the archived list stale, so it refreshes although it was just shown.
 			Act("Stale check", "Archive");

@@ -34,7 +34,7 @@ namespace ChatApp.Tests.Droid
 	/// </summary>
 	public class LiveUpdateTests : AppTest
 	{
-		static readonly Guid BenAnnCara = Guid.Parse("50000000-0000-0000-0000-000000000002");
+		static readonly Guid BenAnnCara = Guid.Parse("50000000-0000-0000-0000-000000000002"), NightShift = Guid.Parse("30000000-0000-0000-0000-000000000002");
 		readonly ChatServiceFixture service;
 
 		public LiveUpdateTests(ChatServiceFixture service) => this.service = service;
@@ -88,11 +88,22 @@ namespace ChatApp.Tests.Droid
 			OnMainThread(() => Menu("Chat"));
 			WaitForLoaded("GroupListPage");
 			OnMainThread(() => List.NotifyRowTapped(Items<Group>().ToList().FindIndex(g => g.GroupID == ChatServiceFixture.WardA), null));
-			WaitForLoaded("TopicListPage");
+			WaitForLoaded("TopicListPage", ChatServiceFixture.WardA);
+			// A new topic of another group is stored, but the open group lists its own topics only.
+			var elsewhere = (await TopicContext.Create_Topic(new ChatAppApiClient(ann.Data.Value.AuthenticatedUser.UserToken), NightShift, new Topic { Name = "Elsewhere" })).Data.Value;
+			WaitFor(() => App.Database.Table<Topic>().Where(t => t.TopicID == elsewhere.TopicID).CountAsync().Result == 1, "the other group's topic stored");
 			string name = "Car pool " + Guid.NewGuid();
 			var topic = (await TopicContext.Create_Topic(client, ChatServiceFixture.WardA, new Topic { Name = name })).Data.Value;
 			Func<IEnumerable<Topic>> topics = () => Items<IEnumerable>().SelectMany(g => g.Cast<Topic>());
 			WaitFor(() => OnMainThread(() => topics().Any(t => t.Name == name)), "the new topic");
+			Assert.DoesNotContain(OnMainThread(() => topics().ToList()), t => t.TopicID == elsewhere.TopicID);
+
+			// Each message of another user, two at once as well, counts as unread on the visible list.
+			for (int i = 1; i <= 3; i++)
+			{
+				await Task.WhenAll(MessageContext.Create_Message(client, topic.TopicID, new SharedMessage { Content = "Seats? " + i }), MessageContext.Create_Message(client, topic.TopicID, new SharedMessage { Content = "Seats! " + i }));
+				WaitFor(() => OnMainThread(() => topics().Single(t => t.TopicID == topic.TopicID).UnreadMessageCount == 2 * i), "the unread count " + 2 * i);
+			}
 
 			OnMainThread(() => List.NotifyRowTapped(0, topics().ToList().FindIndex(t => t.Name == name), null));
 			WaitFor(() => ActivityThread.Activities.LastOrDefault() is TopicMessengerActivity, "the topic chat activity");
@@ -207,8 +218,8 @@ namespace ChatApp.Tests.Droid
 			WaitFor(() => App.Instance.ChatHubConnection?.State == ConnectionState.Connected, "the hub connection");
 		}
 
-		/// <summary>Waits until the page shown has finished the refresh it started on appearing.</summary>
-		void WaitForLoaded(string page) => WaitFor(() => OnMainThread(() => Current?.GetType().Name == page && !DataRefreshUtility.IsDataRefreshNeeded(page)
+		/// <summary>Waits until the page shown (of a group: its refresh time is the group's) has finished the refresh it started on appearing.</summary>
+		void WaitForLoaded(string page, Guid? group = null) => WaitFor(() => OnMainThread(() => Current?.GetType().Name == page && !DataRefreshUtility.IsDataRefreshNeeded(page + group)
 			&& !Current.FindByName<VisualElement>(page.Replace("Page", "ActivityIndicator")).IsVisible), page + " loaded");
 
 		static Page Current => ((App.Instance.MainPage as RootPageAndroidDetail)?.Detail as NavigationPage)?.CurrentPage;

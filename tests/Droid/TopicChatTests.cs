@@ -140,8 +140,8 @@ namespace ChatApp.Tests.Droid
 			WaitFor(() => Stored("Handover notes").LastPageRetrieved == null && TopicChatPage.PageKey == null, "no page key left");
 		}
 
-		static Topic Stored(string name) =>
-			TopicProcessor.Instance.Get_GroupTopics(Northside).GetAwaiter().GetResult()?.SingleOrDefault(t => t.Name == name);
+		Topic Stored(string name) =>
+			TopicProcessor.Instance.Get_GroupTopics(service.Host.Store.Topics.First(t => t.Name == name).GroupID, Northside).GetAwaiter().GetResult()?.SingleOrDefault(t => t.Name == name);
 
 		/// <summary>Signs in, opens Chat from the side menu and the group, refreshes its topics and taps the topic.</summary>
 		TopicMessengerActivity OpenTopic(string username, string group, string topic, bool archived = false)
