@@ -32,6 +32,8 @@ namespace ChatApp.CrossPlatform
                 DirectMessageThreadID = DirectMessageThread.DirectMessageThreadID == default(Guid) ? default(Guid?) : DirectMessageThread.DirectMessageThreadID;
                 PageKey = pDirectMessageThread.LastPageRetrieved;
                 RecipientNames = pDirectMessageThread.RecipientNames;
+                SenderName = App.Instance.CurrentUser.FullName;
+                SenderID = App.Instance.CurrentUserID;
                 CameFromNewUpdateDirectMessageModal = pCameFromNewUpdateDirectMessageModal;
                 CameFromArchivedPage = pCameFromArchivedPage;
                 // Opening from the new/update modal always allows messaging, so the inactive-user
@@ -52,8 +54,12 @@ namespace ChatApp.CrossPlatform
         public static List<DirectMessage> DirectMessages = new List<DirectMessage>();
         public static Guid? DirectMessageThreadID = default(Guid?);
         public static DirectMessageThread DirectMessageThread = null;
-        public static string SenderName => App.Instance.CurrentUser.FullName;
-        public static Guid SenderID => App.Instance.CurrentUserID;
+        /// <summary>
+        /// Static initializers run once, when the type is first used; the constructor sets these to
+        /// the user signed in now.
+        /// </summary>
+        public static string SenderName = App.Instance.CurrentUser.FullName;
+        public static Guid SenderID = App.Instance.CurrentUserID;
         public static string RecipientNames = string.Empty;
         public static bool CanDirectMessageRecipients = true;
 
