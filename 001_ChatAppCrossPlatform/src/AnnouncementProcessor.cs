@@ -62,18 +62,22 @@ namespace ChatApp.CrossPlatform
 						//Check that there are any remote data to sync
 						if (mResponse.Data != null && mResponse.Data.Value != null)
 						{
-							//API returned data successfully
-							//Clear local DB everytime you refresh data from the API, this ensures there are no stale data
-							bool mPhoneDbAnnouncementsDeleted = await AnnouncementDbContext.DeleteAnnouncements(pTenantID);
-
-							// New rows are inserted only after the delete reports success, so a
-							// failed delete leaves the old cache in place rather than mixing old
-							// and new rows.
-							if (mPhoneDbAnnouncementsDeleted)
+							await ReplaceQueue.Enqueue_Async(async () =>
 							{
-								//Once you've deleted outdated local data, safely recreate the Announcements locally
-								await AnnouncementDbContext.InsertAnnouncements(mResponse.Data.Value, pTenantID);
-							}
+								//API returned data successfully
+								//Clear local DB everytime you refresh data from the API, this ensures there are no stale data
+								bool mPhoneDbAnnouncementsDeleted = await AnnouncementDbContext.DeleteAnnouncements(pTenantID);
+
+								// New rows are inserted only after the delete reports success, so a
+								// failed delete leaves the old cache in place rather than mixing old
+								// and new rows.
+								if (mPhoneDbAnnouncementsDeleted)
+								{
+									//Once you've deleted outdated local data, safely recreate the Announcements locally
+									await AnnouncementDbContext.InsertAnnouncements(mResponse.Data.Value, pTenantID);
+								}
+								return true;
+							});
 						}
 					}
 

@@ -53,8 +53,8 @@ namespace ChatApp.CrossPlatform
         {
             if (pTenantID != Guid.Empty)
             {
-                // Queued, so downloads and cache rewrites run through the task queue rather than
-                // in parallel with one another.
+                // Queued: up to three downloads run at once; each cache rewrite (delete, then insert)
+                // runs through the one-slot ReplaceQueue, never in parallel with another.
                 return await TaskQueue.Enqueue_Async(async () =>
                 {
                     //Download user group
@@ -72,14 +72,18 @@ namespace ChatApp.CrossPlatform
 
                     if (mResponse.Success)
                     {
-                        //Clear table
-                        bool mPhoneDbGroupsCleared = await GroupDbContext.DeleteGroups(pTenantID);
-
-                        //Save retrieved groups to phone db
-                        if (mPhoneDbGroupsCleared)
+                        await ReplaceQueue.Enqueue_Async(async () =>
                         {
-                            await GroupDbContext.InsertGroups(mResponse.Data.Value, pTenantID);
-                        }
+                            //Clear table
+                            bool mPhoneDbGroupsCleared = await GroupDbContext.DeleteGroups(pTenantID);
+
+                            //Save retrieved groups to phone db
+                            if (mPhoneDbGroupsCleared)
+                            {
+                                await GroupDbContext.InsertGroups(mResponse.Data.Value, pTenantID);
+                            }
+                            return true;
+                        });
                     }
 
                     //Signal download completion
@@ -114,14 +118,18 @@ namespace ChatApp.CrossPlatform
 
                     if (mResponse.Success)
                     {
-                        //Clear table
-                        bool mPhoneDbGroupUsersCleared = await GroupUserDbContext.DeleteGroupUsers(pGroupID);
-
-                        //Save retrieved group users to phone db
-                        if (mPhoneDbGroupUsersCleared)
+                        await ReplaceQueue.Enqueue_Async(async () =>
                         {
-                            await GroupUserDbContext.InsertGroupUsers(mResponse.Data.Value, pGroupID, pTenantID);
-                        }
+                            //Clear table
+                            bool mPhoneDbGroupUsersCleared = await GroupUserDbContext.DeleteGroupUsers(pGroupID);
+
+                            //Save retrieved group users to phone db
+                            if (mPhoneDbGroupUsersCleared)
+                            {
+                                await GroupUserDbContext.InsertGroupUsers(mResponse.Data.Value, pGroupID, pTenantID);
+                            }
+                            return true;
+                        });
                     }
 
                     //Signal download completion

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ChatApp.CrossPlatform;
 using ChatApp.CrossPlatform.Droid;
 using ChatApp.CrossPlatform.Integration.ChatAppApiClient;
@@ -72,7 +73,12 @@ namespace ChatApp.Tests.Droid
 			// replaces the cache with what the service now says.
 			Assert.True(AnnouncementContext.Update_Announcements_Read(new ChatAppApiClient(App.Instance.CurrentUserToken), Rota).Result.Data.Value);
 			Assert.True(AnnouncementDbContext.InsertAnnouncement(new Announcement { AnnouncementID = Guid.NewGuid(), Title = "Withdrawn" }, Northside).Result);
-			OnMainThread(() => List().RefreshCommand.Execute(null));
+			// Two pulls at once both replace the cache.
+			int refreshed = 0;
+			AnnouncementProcessor.Instance.AddEventSubscription(this, AnnouncementProcessor.Event_Get_UserAnnouncements_API, _ => Interlocked.Increment(ref refreshed));
+			OnMainThread(() => { List().RefreshCommand.Execute(null); List().RefreshCommand.Execute(null); });
+			WaitFor(() => refreshed == 2, "both refreshes");
+			AnnouncementProcessor.Instance.RemoveEventSubscription(this, AnnouncementProcessor.Event_Get_UserAnnouncements_API);
 			WaitForShown("Unread Announcements: Fire drill on Friday | Read Announcements: New rota from March");
 			Assert.False(OnMainThread(() => List().IsRefreshing));
 			Assert.Equal(2, App.Database.Table<Announcement>().Where(a => a.TenantID == Northside).CountAsync().Result);

@@ -37,6 +37,7 @@ namespace ChatApp.Tests.Droid
 			Console.SetOut(console);
 			Console.SetError(errors);
 			Environment.SetEnvironmentVariable("CHATAPP_DEVICE_DIR", device);
+			FailOnCrash();
 		}
 
 		protected static void Launch() => ActivityThread.Launch(typeof(MainActivity).Assembly);
@@ -100,7 +101,6 @@ namespace ChatApp.Tests.Droid
 			{
 				lock (printed)
 					all = output.ToString();
-				Assert.False(all.Contains("[crash]"), all);
 				return all.Contains(text);
 			}, $"\"{text}\" printed");
 			return all;
@@ -111,9 +111,17 @@ namespace ChatApp.Tests.Droid
 			var clock = Stopwatch.StartNew();
 			while (!condition())
 			{
+				FailOnCrash();
 				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), $"Waited for {what}; printed:\n{output}");
 				Thread.Sleep(50);
 			}
+			FailOnCrash();
+		}
+
+		void FailOnCrash()
+		{
+			lock (printed)
+				Assert.False(output.ToString().Contains("[crash]"), output.ToString());
 		}
 	}
 }

@@ -30,7 +30,8 @@ namespace ChatApp.Tests.Droid
 			WaitForNames("Night Shift", "Ward A");
 
 			AddGroup("Day Shift", Ben);
-			OnMainThread(() => List().RefreshCommand.Execute(null));
+			// Two pulls at once both replace the stored groups.
+			OnMainThread(() => { List().RefreshCommand.Execute(null); List().RefreshCommand.Execute(null); });
 			WaitForNames("Day Shift", "Night Shift", "Ward A");
 		}
 
@@ -57,6 +58,9 @@ namespace ChatApp.Tests.Droid
 			OpenGroups("ben");
 			OpenTopics("Ward A");
 			OnMainThread(() => ((IButtonController)Top().Descendants().OfType<Button>().Single(b => b.Text == "Co-Workers")).SendClicked());
+			// Two pulls while the list's own refresh runs, as it opens, all replace the stored members.
+			WaitForPrinted("[page] GroupUserListPage");
+			OnMainThread(() => { List().RefreshCommand.Execute(null); List().RefreshCommand.Execute(null); });
 			WaitForNames("Ann Lee", "Ben Ortiz", "Cara Singh", "Dan Moore", "Eve Park");
 			Assert.Equal("Co-Workers in Ward A", OnMainThread(() => Header()));
 		}
