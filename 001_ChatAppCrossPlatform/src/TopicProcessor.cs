@@ -29,7 +29,7 @@ namespace ChatApp.CrossPlatform
             if (pTenantID != Guid.Empty)
             {
                 List<Topic> mTopics = new List<Topic>();
-                return await TopicDbContext.Topics(pGroupID, pTenantID, pIsArchived);
+                return await ReplaceQueue.Enqueue_Async(() => TopicDbContext.Topics(pGroupID, pTenantID, pIsArchived));
             }
             return null;
         }
