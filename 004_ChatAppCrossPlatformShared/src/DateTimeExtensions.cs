@@ -6,15 +6,14 @@ namespace ChatApp.CrossPlatform.Shared
 	{
 		public static long ToUnixTimeSeconds(this DateTime date)
 		{
-			// The epoch has Unspecified kind and no conversion is done, so a local-time date gives
-			// seconds offset by the local UTC offset.
-			return (long)(date - new DateTime(1970, 1, 1)).TotalSeconds;
+			// A local-time date is converted to UTC first; a UTC or unspecified date is taken as UTC.
+			return (long)((date.Kind == DateTimeKind.Local ? date.ToUniversalTime() : date) - new DateTime(1970, 1, 1)).TotalSeconds;
 		}
 
 		public static long ToUnixTimeMilliseconds(this DateTime date)
 		{
 			// Same as ToUnixTimeSeconds, in milliseconds; fractions are truncated by the cast.
-			return (long)(date - new DateTime(1970, 1, 1)).TotalMilliseconds;
+			return (long)((date.Kind == DateTimeKind.Local ? date.ToUniversalTime() : date) - new DateTime(1970, 1, 1)).TotalMilliseconds;
 		}
 	}
 }

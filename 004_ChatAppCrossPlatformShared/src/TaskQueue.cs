@@ -18,10 +18,10 @@ namespace ChatApp.CrossPlatform.Shared
 		}
 
 		/// <summary>
-		/// async void: exceptions from the task cannot be awaited by the caller. The semaphore is
-		/// still released in finally.
+		/// Awaitable: an exception from the task passes on to the caller. The semaphore is still
+		/// released in finally.
 		/// </summary>
-		public async void Enqueue(Func<Task> taskGenerator)
+		public async Task Enqueue(Func<Task> taskGenerator)
 		{
 			await semaphore.WaitAsync();
 			try
