@@ -22,10 +22,10 @@ using static Com.Stfalcon.Chatkit.Messages.MessagesList;
 namespace ChatApp.CrossPlatform.Droid
 {
     /// <summary>
-    /// Handling keyboard and screen-size changes in place keeps the activity alive, so the adapter,
-    /// collected messages and event subscription survive those changes.
+    /// Handling keyboard, screen-size and orientation changes in place keeps the activity alive, so
+    /// the adapter, collected messages and event subscription survive those changes.
     /// </summary>
-    [Activity(Theme = "@style/MessagingTheme", ConfigurationChanges = Android.Content.PM.ConfigChanges.KeyboardHidden | Android.Content.PM.ConfigChanges.ScreenSize)]
+    [Activity(Theme = "@style/MessagingTheme", ConfigurationChanges = Android.Content.PM.ConfigChanges.KeyboardHidden | Android.Content.PM.ConfigChanges.ScreenSize | Android.Content.PM.ConfigChanges.Orientation)]
     public class DirectMessengerActivity : MessengerActivity, MessageInput.IInputListener, MessagesListAdapter.IOnLoadMoreListener, MessagesListAdapter.ISelectionListener
     {
         /// <summary>
