@@ -200,7 +200,7 @@ namespace ChatApp.CrossPlatform
                         {
                             // Looks in the list loaded by the refresh awaited above, so the target
                             // must be among the user's announcements.
-                            var mAnnouncement = Announcements.FirstOrDefault(x => x.AnnouncementID == mParsedAnnouncementID);
+                            var mAnnouncement = Announcements?.FirstOrDefault(x => x.AnnouncementID == mParsedAnnouncementID);
 
                             if (mAnnouncement != null)
                             {
@@ -231,9 +231,9 @@ namespace ChatApp.CrossPlatform
             }
 
             // Reached once per unwound recursion level, so these assignments repeat, which is
-            // harmless since they are idempotent.
+            // harmless since they are idempotent. The list stays hidden behind an empty view.
             this.AnnouncementListActivityIndicator.IsVisible = false;
-            this.ListView.IsVisible = true;
+            this.ListView.IsVisible = !this.EmptyContentView.IsVisible;
         }
         #endregion
 

@@ -13,8 +13,8 @@ namespace ChatApp.CrossPlatform
 		protected TaskQueue TaskQueue = new TaskQueue(3);
 		// A list's refresh deletes its rows and inserts them again: one refresh's delete and insert
 		// end before another's begin, so that two at once do not insert the same row twice. A read
-		// of a group's topics runs through it too, so that it sees the list before or after a
-		// replace, never midway.
+		// of a group's topics, or of the user's groups, runs through it too, so that it sees the
+		// list before or after a replace, never midway.
 		protected TaskQueue ReplaceQueue = new TaskQueue(1);
 
 		private static T _Instance;

@@ -19,6 +19,8 @@ namespace ChatApp.CrossPlatform
 
         public async static void ConnectToChatHub()
         {
+            // A connection that ended is released before the next one replaces it.
+            App.Instance.ChatHubConnection?.Dispose();
             App.Instance.ChatHubConnection = new HubConnection(string.Format(ChatApp.CrossPlatform.Shared.StaticReference.CHATAPP_API_BASE_URL(), "broadcast"));
             // The user token travels as a header, so it must be set before Start.
             App.Instance.ChatHubConnection.Headers.Add("UserToken", App.Instance.CurrentUserToken);

@@ -332,8 +332,11 @@ namespace ChatApp.CrossPlatform
                     .Where(x => x.DirectMessageThreadID == pDirectMessageThreadID)
                     .FirstOrDefaultAsync();
 
-                // When no thread row exists this passes null to DeleteAsync.
-                await App.Database.DeleteAsync(mDirectMessageThreadToDelete);
+                // With no thread row stored, its messages and users alone are deleted.
+                if (mDirectMessageThreadToDelete != null)
+                {
+                    await App.Database.DeleteAsync(mDirectMessageThreadToDelete);
+                }
 
                 return true;
             }

@@ -187,7 +187,7 @@ namespace ChatApp.CrossPlatform
                         // list, reaches the "not found" alert.
                         if (mParsedThreadID != Guid.Empty)
                         {
-                            DirectMessageThread mDirectMessageThread = DirectMessageThreads.FirstOrDefault(x => x.DirectMessageThreadID == mParsedThreadID);
+                            DirectMessageThread mDirectMessageThread = DirectMessageThreads?.FirstOrDefault(x => x.DirectMessageThreadID == mParsedThreadID);
 
                             if (mDirectMessageThread != null)
                             {
@@ -225,7 +225,8 @@ namespace ChatApp.CrossPlatform
             else
             {
                 DirectMessageListActivityIndicator.IsVisible = false;
-                ListView.IsVisible = true;
+                // The list shows again unless the reload found no threads and showed the empty view.
+                ListView.IsVisible = !EmptyContentView.IsVisible;
             }
         }
 

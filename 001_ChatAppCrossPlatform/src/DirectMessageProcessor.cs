@@ -102,11 +102,9 @@ namespace ChatApp.CrossPlatform
                             // of the returned object.
                             Guid? mNewPageKey = mResponse.Data?.Value.PagingData?.PageKey;
 
-                            // These two database tasks are started but not awaited. The thread is
-                            // returned while the paging key and messages may still be being
-                            // written.
-                            Task<bool> mPhoneDatabaseUpdatePagingDataSuccessfully = DirectMessageDbContext.UpdateDirectMessageThreadPagingData(pDirectMessageThreadID, mNewPageKey);
-                            Task<bool> mPhoneDatabaseUpdatedSuccessfully = DirectMessageDbContext.InsertDirectMessages(mResponse.Data?.Value.DirectMessages.ToList());
+                            // Both writes finish before the thread is returned.
+                            bool mPhoneDatabaseUpdatePagingDataSuccessfully = await DirectMessageDbContext.UpdateDirectMessageThreadPagingData(pDirectMessageThreadID, mNewPageKey);
+                            bool mPhoneDatabaseUpdatedSuccessfully = await DirectMessageDbContext.InsertDirectMessages(mResponse.Data?.Value.DirectMessages.ToList());
 
                             //run code to display the messages
                             mResponse.Data.Value.LastPageRetrieved = mNewPageKey;
@@ -194,7 +192,7 @@ namespace ChatApp.CrossPlatform
                             // Messages are added alone only when the thread already exists locally
                             // and the response carries messages. Otherwise the whole thread is
                             // inserted under pTenantID.
-                            if (mDirectMessageThreadCurrentlyExists && mResponse.Data.Value.DirectMessages.Any())
+                            if (mDirectMessageThreadCurrentlyExists && mResponse.Data.Value.DirectMessages != null && mResponse.Data.Value.DirectMessages.Any())
                             {
                                 await DirectMessageDbContext.InsertDirectMessages(mResponse.Data.Value.DirectMessages);
                             }

@@ -10,8 +10,8 @@ namespace ChatApp.CrossPlatform
     public partial class GroupListPage : ContentPage, INavigable, IConnectivity, IRefreshable
     {
         /// <summary>
-        /// Holds the last tapped group; push navigation passes this value on, not the group id
-        /// parsed from the path.
+        /// Holds the last tapped group, or the group that push navigation found by the id in its
+        /// path.
         /// </summary>
         Group mGroup = null;
 
@@ -124,14 +124,16 @@ namespace ChatApp.CrossPlatform
             pathComponents.RemoveAt(0);
 
             string mGroupIdString = pathComponents.FirstOrDefault();
-            // A null id converts to 0; non-numeric text throws FormatException. The parsed value
-            // is never used below.
-            int mGroupId = Convert.ToInt32(mGroupIdString);
+            // A missing or unparsable id gives Guid.Empty, which matches no stored group.
+            Guid.TryParse(mGroupIdString, out Guid mGroupId);
             pathComponents.RemoveAt(0);
 
             string mNextCommponent = pathComponents.FirstOrDefault();
+            // The groups are refreshed first, so a group not stored yet is found too.
+            await GroupProcessor.Instance.Refresh_UserGroups(App.Instance.CurrentUserID, App.Instance.CurrentUserToken, App.Instance.Tenant.TenantID);
+            mGroup = (await GroupProcessor.Instance.Get_UserGroups(App.Instance.Tenant.TenantID))?.FirstOrDefault(x => x.GroupID == mGroupId);
 
-            if (mNextCommponent == NavigationUtility.TOPICS)
+            if (mNextCommponent == NavigationUtility.TOPICS && mGroup != null)
             {
                 TopicListPage mTopicPage = new TopicListPage(mGroup);
                 await Navigation.PushAsync(mTopicPage, false);

@@ -25,7 +25,7 @@ namespace ChatApp.CrossPlatform
             if (pTenantID != Guid.Empty)
             {
                 List<Group> mGroups = new List<Group>();
-                return await GroupDbContext.Groups(pTenantID);
+                return await ReplaceQueue.Enqueue_Async(() => GroupDbContext.Groups(pTenantID));
             }
             return null;
         }

@@ -144,7 +144,8 @@ namespace ChatApp.CrossPlatform
                 }
                 else
                 {
-                    if (!Settings.RememberLogin) 
+                    // Credentials remembered for this sign-in are not kept when they are refused.
+                    if (Settings.RememberLogin && mAuthenticationResponse == null) 
                     {
                         ClearSettingsValuesForRememberedLoginCredentials();
                     }

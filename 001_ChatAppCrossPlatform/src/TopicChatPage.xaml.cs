@@ -36,7 +36,9 @@ namespace ChatApp.CrossPlatform
                 SentAtLeastOneMessage = false;
                 // Topics opened from the archive are read-only.
                 CanAddMessage = pCameFromArchivedPage ? false : true;
-                TopicMessages = Topic.TopicMessages;
+                // The page keeps its own copy, so a broadcast batch is added once to each list.
+                Topic.TopicMessages = Topic.TopicMessages ?? new List<TopicMessage>();
+                TopicMessages = new List<TopicMessage>(Topic.TopicMessages);
 			}
 
             if(pCameFromArchivedPage)

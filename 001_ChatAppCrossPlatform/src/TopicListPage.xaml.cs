@@ -201,14 +201,18 @@ namespace ChatApp.CrossPlatform
         public async void HandleNavigationRequest(List<String> pathComponents)
         {
             // The first path component is dropped, the next is read as a topic ID, and after it is
-            // dropped the remaining first component picks the destination. A missing ID converts
-            // to 0.
+            // dropped the remaining first component picks the destination. A missing ID gives
+            // Guid.Empty, which matches no topic.
             pathComponents.RemoveAt(0);
-            Int32 topicId = Convert.ToInt32(pathComponents.FirstOrDefault());
+            Guid.TryParse(pathComponents.FirstOrDefault(), out Guid topicId);
 
             pathComponents.RemoveAt(0);
 
-            if (pathComponents.FirstOrDefault() == NavigationUtility.TOPIC_MESSAGES)
+            // The group's topics are refreshed first, so a topic not stored yet is found too.
+            await TopicProcessor.Instance.Refresh_GroupTopics(mGroup.GroupID, App.Instance.CurrentUserToken, App.Instance.Tenant.TenantID);
+            mTopic = (await TopicProcessor.Instance.Get_GroupTopics(mGroup.GroupID, App.Instance.Tenant.TenantID))?.FirstOrDefault(x => x.TopicID == topicId);
+
+            if (pathComponents.FirstOrDefault() == NavigationUtility.TOPIC_MESSAGES && mTopic != null)
             {
                 await Navigation.PushModalAsync(new BrandedNavigationPage(new TopicChatPage(mTopic), App.Instance.Tenant.Branding), false);
 

@@ -14,12 +14,13 @@ namespace ChatApp.CrossPlatform
         }
 
         /// <summary>
-        /// Runs every time the cell is given a new topic, so the pin, archive and delete items are
-        /// added again on each run; ContextActions is never cleared here.
+        /// Runs every time the cell is given a new topic; the pin, archive and delete items are
+        /// built anew for it.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
+            ContextActions.Clear();
 
             // The disclosure arrow follows the iOS convention for rows that open a detail page, so
             // it is hidden on other platforms.

@@ -106,10 +106,9 @@ namespace ChatApp.CrossPlatform
                             // A missing PagingData yields a null key, meaning no further page is
                             // known.
                             Guid? mNewPageKey = mResponse.Data.Value.PagingData == null ? new Guid?() : mResponse.Data.Value.PagingData.PageKey;
-                            // Both database tasks are started but not awaited, so the topic may be
-                            // returned before the cache writes finish.
-                            Task<bool> mPhoneDatabaseUpdatePagingDataSuccessfully = TopicDbContext.UpdateTopicPagingData(pTopicID, mNewPageKey);
-                            Task<bool> mPhoneDatabaseUpdatedSuccessfully = TopicDbContext.InsertTopicMessages(mResponse.Data.Value.TopicMessages.ToList());
+                            // Both cache writes finish before the topic is returned.
+                            bool mPhoneDatabaseUpdatePagingDataSuccessfully = await TopicDbContext.UpdateTopicPagingData(pTopicID, mNewPageKey);
+                            bool mPhoneDatabaseUpdatedSuccessfully = await TopicDbContext.InsertTopicMessages(mResponse.Data.Value.TopicMessages.ToList());
                             // The new key is put on the returned topic so the caller can ask for
                             // the next page with it.
                             mResponse.Data.Value.LastPageRetrieved = mNewPageKey;

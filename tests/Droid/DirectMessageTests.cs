@@ -36,6 +36,8 @@ namespace ChatApp.Tests.Droid
 			Tool("archive.gif");
 			WaitForPrinted("[page] DirectMessageListArchivedPage");
 			WaitForRow<DirectMessageThread>(OnMainThread(Top), t => t.RecipientNames == "Dan");
+			// A thread that is not stored deletes as done.
+			Assert.True(DirectMessageDbContext.DeleteDirectMessageThread(Guid.NewGuid()).GetAwaiter().GetResult());
 		}
 
 		[Fact]

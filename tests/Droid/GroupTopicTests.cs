@@ -103,6 +103,8 @@ namespace ChatApp.Tests.Droid
 			OpenTopics("Night Shift");
 
 			Assert.Equal(new[] { "Pin", "Archive", "Delete" }, OnMainThread(() => Cell("Pin me").ContextActions.Select(a => a.Text)));
+			// A cell given another topic, as a list that reuses its cells does, keeps one set of actions.
+			Assert.Equal(new[] { "Pin", "Archive", "Delete" }, OnMainThread(() => { var cell = new TopicListPageViewCell { BindingContext = Listed("Archive me") }; cell.BindingContext = Listed("Pin me"); return cell.ContextActions.Select(a => a.Text).ToArray(); }));
 			Act("Pin me", "Pin");
 			WaitFor(() => StoreTopic("Pin me").IsPinned && OnMainThread(() => Listed("Pin me").IsPinned), "the topic pinned");
 			Assert.Equal("Unpin", OnMainThread(() => Cell("Pin me").ContextActions[0].Text));

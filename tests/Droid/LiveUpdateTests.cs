@@ -112,6 +112,7 @@ namespace ChatApp.Tests.Droid
 			await MessageContext.Create_Message(client, topic.TopicID, new SharedMessage { Content = next });
 			WaitFor(() => ChatTexts().Contains(next), "the open topic chat to show the messages");
 			ShownOnceEach(text, next);
+			Assert.Equal(new[] { 1, 1 }, OnMainThread(() => new[] { text, next }.Select(t => TopicChatPage.Topic.TopicMessages.Count(m => m.Content == t)).ToArray()));
 		}
 
 		[Fact]
@@ -137,7 +138,8 @@ namespace ChatApp.Tests.Droid
 		[Fact]
 		public void APushNotifiesOnlyInTheBackgroundAndItsPathOpensTheAnnouncementOrSaysNotFound()
 		{
-			SignIn("ben");
+			// Eve has no threads: a path to one finds none.
+			SignIn("eve");
 			WaitForLoaded("AnnouncementListPage");
 			Push(2, BenAnnCara, "In the foreground");
 			Assert.DoesNotContain("[notification]", WaitForPrinted("[page]"));

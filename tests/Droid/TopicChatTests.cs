@@ -83,6 +83,22 @@ namespace ChatApp.Tests.Droid
 		}
 
 		[Fact]
+		public void APathToAGroupsTopicOpensThatTopicsChat()
+		{
+			SignIn("ben");
+			WaitForPrinted("[page] AnnouncementListPage");
+			OnMainThread(() => ((IButtonController)((RootPageAndroidDetail)App.Instance.MainPage).Master.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == "Chat")).SendClicked());
+			WaitForPrinted("[page] GroupListPage");
+			var below = ActivityThread.Activities.Last();
+			OnMainThread(() => ((GroupListPage)Visible()).HandleNavigationRequest(new List<string> { "groups", "30000000-0000-0000-0000-000000000001", "topics", "40000000-0000-0000-0000-000000000002", "topicMessages" }));
+			WaitFor(() => ActivityThread.Activities.Last() != below, "the topic's messenger");
+			var activity = (TopicMessengerActivity)ActivityThread.Activities.Last();
+			Assert.Equal("Supplies", activity.Title);
+			Assert.Equal("Found a box in the store.", Texts(activity.FindViewById<MessagesList>(Resource.Id.messagesList))[0]);
+			Close(activity);
+		}
+
+		[Fact]
 		public void AnArchivedTopicTakesNoMessages()
 		{
 			// Opened from the archived list, the topic shows its messages without an input.
