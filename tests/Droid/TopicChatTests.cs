@@ -85,9 +85,7 @@ namespace ChatApp.Tests.Droid
 		[Fact]
 		public void APathToAGroupsTopicOpensThatTopicsChat()
 		{
-			SignIn("ben");
-			WaitForPrinted("[page] AnnouncementListPage");
-			OnMainThread(() => ((IButtonController)((RootPageAndroidDetail)App.Instance.MainPage).Master.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == "Chat")).SendClicked());
+			OpenChat("ben");
 			WaitForPrinted("[page] GroupListPage");
 			var below = ActivityThread.Activities.Last();
 			OnMainThread(() => ((GroupListPage)Visible()).HandleNavigationRequest(new List<string> { "groups", "30000000-0000-0000-0000-000000000001", "topics", "40000000-0000-0000-0000-000000000002", "topicMessages" }));
@@ -159,12 +157,10 @@ namespace ChatApp.Tests.Droid
 		Topic Stored(string name) =>
 			TopicProcessor.Instance.Get_GroupTopics(service.Host.Store.Topics.First(t => t.Name == name).GroupID, Northside).GetAwaiter().GetResult()?.SingleOrDefault(t => t.Name == name);
 
-		/// <summary>Signs in, opens Chat from the side menu and the group, refreshes its topics and taps the topic.</summary>
+		/// <summary>Opens Chat and the group, refreshes its topics and taps the topic.</summary>
 		TopicMessengerActivity OpenTopic(string username, string group, string topic, bool archived = false)
 		{
-			SignIn(username);
-			WaitForPrinted("[page] AnnouncementListPage");
-			OnMainThread(() => ((IButtonController)((RootPageAndroidDetail)App.Instance.MainPage).Master.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == "Chat")).SendClicked());
+			OpenChat(username);
 			Tap<Group>(g => g.Name == group);
 			WaitForPrinted("[page] TopicListPage");
 			if (archived)
@@ -179,6 +175,14 @@ namespace ChatApp.Tests.Droid
 			OnMainThread(() => ((IListViewController)list).SendRefreshing());
 			WaitFor(() => OnMainThread(() => !list.IsRefreshing), "the topics refreshed");
 			return TapTopic(topic);
+		}
+
+		/// <summary>Signs in and opens Chat from the side menu.</summary>
+		void OpenChat(string username)
+		{
+			SignIn(username);
+			WaitForPrinted("[page] AnnouncementListPage");
+			OnMainThread(() => ((IButtonController)((RootPageAndroidDetail)App.Instance.MainPage).Master.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == "Chat")).SendClicked());
 		}
 
 		TopicMessengerActivity TapTopic(string topic)
