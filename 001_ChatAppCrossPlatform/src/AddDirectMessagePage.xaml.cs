@@ -95,8 +95,8 @@ namespace ChatApp.CrossPlatform
             };
             SelectGroupLabel.GestureRecognizers.Add(mSelectGroupTapGestureRecognizer);
 
-            EmptyContentView.Padding = new Thickness(Device.RuntimePlatform == "Android" ? (double)15 : (double)0, 0);
-            ContentGrid.Padding = new Thickness(0, 0, 0, Device.RuntimePlatform == "iOS" ? (double)15 : 0);
+            EmptyContentView.Padding = new Thickness(Device.RuntimePlatform == "Android" ? 15 : 0, 0);
+            ContentGrid.Padding = new Thickness(0, 0, 0, Device.RuntimePlatform == "iOS" ? 15 : 0);
         }
 
         protected override async void OnAppearing()

@@ -23,11 +23,7 @@ namespace ChatApp.CrossPlatform
 		{
 			if (pTenantID != Guid.Empty)
 			{
-				var mAnnouncements = new List<Announcement>();
-
-				mAnnouncements = await AnnouncementDbContext.Announcements(pTenantID);
-
-				return mAnnouncements;
+				return await AnnouncementDbContext.Announcements(pTenantID);
 			}
 
 			return null;

@@ -152,8 +152,7 @@ namespace ChatApp.CrossPlatform
                 {
                     // The getter hands back a new, unstored User when none is saved, never null.
                     // Changes to that object are lost unless it is assigned back.
-                    var mValue = (User)Current.Properties["CurrentUser"];
-                    return mValue;
+                    return (User)Current.Properties["CurrentUser"];
                 }
                 else
                 {
@@ -168,8 +167,7 @@ namespace ChatApp.CrossPlatform
             get {
                 if (Current.Properties.ContainsKey("CurrentUserID"))
                 {
-                    var mValue = (Guid)Current.Properties["CurrentUserID"];
-                    return mValue;
+                    return (Guid)Current.Properties["CurrentUserID"];
                 }
                 else
                 {
@@ -185,8 +183,7 @@ namespace ChatApp.CrossPlatform
             get {
                 if (Current.Properties.ContainsKey("CurrentUserTokenExpiration"))
                 {
-                    var mValue = (DateTime)Current.Properties["CurrentUserTokenExpiration"];
-                    return mValue;
+                    return (DateTime)Current.Properties["CurrentUserTokenExpiration"];
                 }
                 else
                 {

@@ -46,8 +46,6 @@ namespace ChatApp.CrossPlatform
             {
                 foreach (LocalDownload localDownload in mLocalDownloads)
                 {
-                   List<LocalDownload> mDownloads = await (AttemptAndRetry(() => App.Database.Table<LocalDownload>().ToListAsync())).ConfigureAwait(continueOnCapturedContext: false);
-
                     // Existence is checked by attachment ID alone, so an older record for the same
                     // attachment is replaced whatever its location.
                     bool mIsExistingDownload = await (AttemptAndRetry(() => App.Database.Table<LocalDownload>().Where(x => x.AttachmentID == localDownload.AttachmentID).CountAsync())).ConfigureAwait(continueOnCapturedContext: false) > 0;

@@ -16,11 +16,7 @@ namespace ChatApp.CrossPlatform
 		{
 			if (pAttachmentID != Guid.Empty)
 			{
-				var mLocalDownload = new LocalDownload();
-
-				mLocalDownload = await AttachmentDbContext.LocalDownload(pAttachmentID, pFileLocation);
-
-				return mLocalDownload;
+				return await AttachmentDbContext.LocalDownload(pAttachmentID, pFileLocation);
 			}
 
 			return null;

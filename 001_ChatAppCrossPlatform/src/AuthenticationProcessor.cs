@@ -18,7 +18,7 @@ namespace ChatApp.CrossPlatform
 			return await TaskQueue.Enqueue_Async<UserAuthenticationResponse>(async () =>
 			{
 				// No token is passed because the user is not yet signed in.
-				var mApiClient = new ChatAppApiClient((string)null);
+				var mApiClient = new ChatAppApiClient(null);
 
 				var mResponse = await UserContext.Get_Token(mApiClient, pAuthenticationRequest);
 

@@ -16,7 +16,7 @@ namespace ChatApp.CrossPlatform
     /// </summary>
     public class DirectMessageDbContext : BaseDbContext<DirectMessageDbContext>
     {
-        #region DIRECT_MESSAGE_THREAD ✔
+        #region DIRECT_MESSAGE_THREAD
         /// <summary>
         /// Returns only threads that hold at least one message, newest LastMessageCreatedOn first.
         /// Returns null, not an empty list, for an empty tenant or when no thread rows match, but
@@ -345,7 +345,7 @@ namespace ChatApp.CrossPlatform
         }
         #endregion DIRECT_MESSAGE_THREAD
 
-        #region DIRECT_MESSAGE ✔
+        #region DIRECT_MESSAGE
         /// <summary>
         /// Returns messages from other users only, oldest first, in one thread. With a date, only
         /// messages strictly newer than it are returned, so a message stamped exactly at that time
@@ -461,7 +461,7 @@ namespace ChatApp.CrossPlatform
         }
         #endregion DIRECT_MESSAGE
 
-        #region ONLINE_USER ✔
+        #region ONLINE_USER
         /// <summary>
         /// Returns null when the tenant is empty or holds no targets.
         /// </summary>
@@ -572,7 +572,7 @@ namespace ChatApp.CrossPlatform
         }
         #endregion ONLINE_USER
 
-        #region INTERNAL ✔
+        #region INTERNAL
         /// <summary>
         /// Field-by-field copy kept in step with Convert_User_To_DirectMessageTargets; a field
         /// added to one must be added to both. Returns null for a null or empty list.

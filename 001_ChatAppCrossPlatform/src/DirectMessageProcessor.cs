@@ -25,11 +25,7 @@ namespace ChatApp.CrossPlatform
         {
             if (pTenantID != Guid.Empty)
             {
-                List<DirectMessageThread> mDirectMessages = new List<DirectMessageThread>();
-
-                mDirectMessages = await DirectMessageDbContext.DirectMessageThreads(pTenantID, pIsArchived);
-
-                return mDirectMessages;
+                return await DirectMessageDbContext.DirectMessageThreads(pTenantID, pIsArchived);
             }
 
             return null;
@@ -103,8 +99,8 @@ namespace ChatApp.CrossPlatform
                             Guid? mNewPageKey = mResponse.Data?.Value.PagingData?.PageKey;
 
                             // Both writes finish before the thread is returned.
-                            bool mPhoneDatabaseUpdatePagingDataSuccessfully = await DirectMessageDbContext.UpdateDirectMessageThreadPagingData(pDirectMessageThreadID, mNewPageKey);
-                            bool mPhoneDatabaseUpdatedSuccessfully = await DirectMessageDbContext.InsertDirectMessages(mResponse.Data?.Value.DirectMessages.ToList());
+                            await DirectMessageDbContext.UpdateDirectMessageThreadPagingData(pDirectMessageThreadID, mNewPageKey);
+                            await DirectMessageDbContext.InsertDirectMessages(mResponse.Data?.Value.DirectMessages.ToList());
 
                             //run code to display the messages
                             mResponse.Data.Value.LastPageRetrieved = mNewPageKey;
@@ -214,17 +210,17 @@ namespace ChatApp.CrossPlatform
         }
 
 
-        public async Task<List<DirectMessage>> Get_Direct_Messages_For_Display_After_Broadcast_API(Guid pDirectMessageThread, DateTime? pLastMessageInThisDirectMessageCreatedOnDate, Guid pUserID, string pCurrentUserToken)
+        public async Task<List<DirectMessage>> Get_Direct_Messages_For_Display_After_Broadcast_API(Guid pDirectMessageThreadID, DateTime? pLastMessageInThisDirectMessageCreatedOnDate, Guid pUserID, string pCurrentUserToken)
         {
-            if (pDirectMessageThread != Guid.Empty)
+            if (pDirectMessageThreadID != Guid.Empty)
             {
                 // Marks the thread read on the server and, if that succeeds, in the phone database
                 // before the messages are read. The returned messages then already show as read.
-                await Update_DirectMessageThread_MarkAllMessagesRead(pDirectMessageThread, pUserID, pCurrentUserToken);
+                await Update_DirectMessageThread_MarkAllMessagesRead(pDirectMessageThreadID, pUserID, pCurrentUserToken);
 
                 // pLastMessageInThisDirectMessageCreatedOnDate may be null. How that value is used
                 // is decided by the database context.
-                return await DirectMessageDbContext.Get_DirectMessages_ForDisplay_AfterBroadcast(pDirectMessageThread, pLastMessageInThisDirectMessageCreatedOnDate, pUserID);
+                return await DirectMessageDbContext.Get_DirectMessages_ForDisplay_AfterBroadcast(pDirectMessageThreadID, pLastMessageInThisDirectMessageCreatedOnDate, pUserID);
             }
 
             return null;
@@ -235,11 +231,7 @@ namespace ChatApp.CrossPlatform
         {
             if (pTenantID != Guid.Empty)
             {
-                List<User> mDirectMessageTargets = new List<User>();
-
-                mDirectMessageTargets = await DirectMessageDbContext.DirectMessageTargets(pTenantID);
-
-                return mDirectMessageTargets;
+                return await DirectMessageDbContext.DirectMessageTargets(pTenantID);
             }
 
             return null;

@@ -24,7 +24,6 @@ namespace ChatApp.CrossPlatform
         {
             if (pTenantID != Guid.Empty)
             {
-                List<Group> mGroups = new List<Group>();
                 return await ReplaceQueue.Enqueue_Async(() => GroupDbContext.Groups(pTenantID));
             }
             return null;
@@ -37,7 +36,6 @@ namespace ChatApp.CrossPlatform
         {
             if (pGroupID != Guid.Empty)
             {
-                List<GroupUser> mGroupUsers = new List<GroupUser>();
                 return await GroupUserDbContext.GroupUsers(pGroupID);
             }
             return null;

@@ -15,9 +15,7 @@ namespace ChatApp.CrossPlatform
         {
             IDataStorage mDataStorage = DependencyService.Get<IDataStorage>();
             HttpClient mHttpClient = new HttpClient();
-            var mStreamAsync = mHttpClient.GetStreamAsync(pSourceURI);
-
-            using (var mInputStream = await mStreamAsync)
+            using (var mInputStream = await mHttpClient.GetStreamAsync(pSourceURI))
             {
                 // Both streams are disposed after the copy, which also flushes the output file.
                 using (var mOutputStream = mDataStorage.OpenWriteFileStream(pDestinationURI))

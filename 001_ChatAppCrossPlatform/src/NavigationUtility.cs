@@ -35,7 +35,7 @@ namespace ChatApp.CrossPlatform
             /*
              * Notification type 2 is a direct message, type 1 is an announcement.
              */
-            if (pPushInfo.NotificationType == 2)
+            if (pPushInfo.NotificationType == (int)SharedEnumerations.PushNotificationType.NewDirectMessage)
             {
                 // For example, key 42 gives "v1/tenants/0/directMessages/42". That becomes
                 // ["directMessages", "42"] once the version and tenant segments are removed.
@@ -43,7 +43,7 @@ namespace ChatApp.CrossPlatform
                 // Any other notification type falls through both branches and does nothing.
                 PopToPage(typeof(DirectMessageListPage), lPath);
             }
-            else if (pPushInfo.NotificationType == 1)
+            else if (pPushInfo.NotificationType == (int)SharedEnumerations.PushNotificationType.NewAnnouncement)
             {
                 List<string> lPath = HandleBasicPathComponents(String.Format(PATH_NAVIGATION_ANNOUNCEMENTS, pPushInfo.Key));
                 PopToPage(typeof(AnnouncementListPage), lPath);
@@ -397,8 +397,6 @@ namespace ChatApp.CrossPlatform
             {
                 throw new ArgumentNullException("pPath");
             }
-
-            string lVersion = lPathComponents.FirstOrDefault();
 
             lPathComponents.RemoveAt(0);
 

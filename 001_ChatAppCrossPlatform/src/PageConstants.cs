@@ -46,8 +46,7 @@ namespace ChatApp.CrossPlatform
         private static Thickness GetPagePadding()
         {
             double mTopPadding = Device.RuntimePlatform == Device.iOS ? 20 : 0;
-            Thickness mThickness = new Thickness(5, mTopPadding, 5, 0);
-            return mThickness;
+            return new Thickness(5, mTopPadding, 5, 0);
         }
     }
 }

@@ -95,7 +95,7 @@ namespace ChatApp.CrossPlatform
                     {
                         // Two messages from the same user whose times format to the same text
                         // cannot be told apart here.
-                        var mCreatedOn = Convert.ToDateTime(topicMessage.CreatedOn);
+                        var mCreatedOn = topicMessage.CreatedOn;
 
                         //Ensure we convert date to string format so that it will always be consistent. Otherwise, there is
                         //a milliseconds issue during conversion and they will always fail comparison.

@@ -28,7 +28,6 @@ namespace ChatApp.CrossPlatform
         {
             if (pTenantID != Guid.Empty)
             {
-                List<Topic> mTopics = new List<Topic>();
                 return await ReplaceQueue.Enqueue_Async(() => TopicDbContext.Topics(pGroupID, pTenantID, pIsArchived));
             }
             return null;
@@ -107,8 +106,8 @@ namespace ChatApp.CrossPlatform
                             // known.
                             Guid? mNewPageKey = mResponse.Data.Value.PagingData == null ? new Guid?() : mResponse.Data.Value.PagingData.PageKey;
                             // Both cache writes finish before the topic is returned.
-                            bool mPhoneDatabaseUpdatePagingDataSuccessfully = await TopicDbContext.UpdateTopicPagingData(pTopicID, mNewPageKey);
-                            bool mPhoneDatabaseUpdatedSuccessfully = await TopicDbContext.InsertTopicMessages(mResponse.Data.Value.TopicMessages.ToList());
+                            await TopicDbContext.UpdateTopicPagingData(pTopicID, mNewPageKey);
+                            await TopicDbContext.InsertTopicMessages(mResponse.Data.Value.TopicMessages.ToList());
                             // The new key is put on the returned topic so the caller can ask for
                             // the next page with it.
                             mResponse.Data.Value.LastPageRetrieved = mNewPageKey;
@@ -147,10 +146,10 @@ namespace ChatApp.CrossPlatform
                         //Save retrieved topic & message to phone db
                         if ((mResponse.Data != null) && (mResponse.Data.Value != null) && (mResponse.Data.Value.TopicMessages.Any()))
                         {
-                            bool mPhoneDbUpdatedSuccessfully = await TopicDbContext.InsertTopicMessages(mResponse.Data.Value.TopicMessages);
+                            await TopicDbContext.InsertTopicMessages(mResponse.Data.Value.TopicMessages);
                             // Each broadcast message bumps the topic's unread count by one,
                             // whatever number of messages arrived.
-                            bool mIncrementedSuccessfully = await TopicDbContext.IncrementUnreadMessageCount(mResponse.Data.Value.TopicID);
+                            await TopicDbContext.IncrementUnreadMessageCount(mResponse.Data.Value.TopicID);
                         }
                     }
 
@@ -220,8 +219,7 @@ namespace ChatApp.CrossPlatform
         {
             if (pTopicID != Guid.Empty && pUserID != Guid.Empty)
             {
-                Guid? mTopicMessageID = await TopicDbContext.Get_TopicMessage_ID(pTopicID, pUserID, pCreatedOn);
-                return mTopicMessageID;
+                return await TopicDbContext.Get_TopicMessage_ID(pTopicID, pUserID, pCreatedOn);
             }
             return null;
         }
