@@ -1,5 +1,4 @@
-// Resource ids of Resources/ as aapt writes them into Resource.designer.cs. TopicMessengerActivity
-// writes some of these numbers out, so those keep their values.
+// Resource ids of Resources/ as aapt writes them into Resource.designer.cs.
 namespace ChatApp.CrossPlatform.Droid
 {
 	public partial class Resource

@@ -185,7 +185,7 @@ namespace ChatApp.CrossPlatform.Droid
 
                 if ((directMessageThread != null) && (directMessageThread.DirectMessages.Any()))
                 {
-                    DirectMessageChatPage.PageKey = directMessageThread.LastPageRetrieved == null ? null : directMessageThread.LastPageRetrieved;
+                    DirectMessageChatPage.PageKey = directMessageThread.LastPageRetrieved;
 
                     // Sorted oldest first before adding to the end of a newest-first list.
                     foreach (var message in directMessageThread.DirectMessages.OrderBy(x => x.CreatedOn))

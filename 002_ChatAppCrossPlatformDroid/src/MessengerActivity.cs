@@ -49,8 +49,7 @@ namespace ChatApp.CrossPlatform.Droid
 		    {
 		        var message = (Message) p0;
 
-		        var dateString = message.Text;
-                return $"{dateString}";
+		        return $"{message.Text}";
             }
 		}
 

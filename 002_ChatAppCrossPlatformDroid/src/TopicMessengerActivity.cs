@@ -44,16 +44,16 @@ namespace ChatApp.CrossPlatform.Droid
         {
             base.OnCreate(savedInstanceState);
 
-            SetContentView(2131427382);
+            SetContentView(Resource.Layout.activity_chat);
 
             Window.SetStatusBarColor(Color.Black);
 
             Title = Intent.GetStringExtra("Title") ?? "GlowChat";
 
-            messagesList = FindViewById<MessagesList>(2131230862);
+            messagesList = FindViewById<MessagesList>(Resource.Id.messagesList);
             InitAdapter();
 
-            MessageInput input = FindViewById<MessageInput>(2131230838);
+            MessageInput input = FindViewById<MessageInput>(Resource.Id.input);
             // On an archived topic the input view is emptied so no message can be sent; the input
             // listener is never attached.
             if (TopicChatPage.CameFromArchivedPage == false)
@@ -62,7 +62,7 @@ namespace ChatApp.CrossPlatform.Droid
             }
             else
             {
-                ((ViewGroup)input).RemoveAllViews();
+                input.RemoveAllViews();
             }
 
             // The handler subscribes to a static collection; OnDestroy replaces that collection
@@ -93,8 +93,8 @@ namespace ChatApp.CrossPlatform.Droid
         private void InitAdapter()
         {
             var holdersConfig = new MessageHolders();
-            holdersConfig.SetIncomingTextConfig(Class.FromType(typeof(CustomIncomingTopicTextMessageViewHolder)), 2131427374);
-            holdersConfig.SetOutcomingTextConfig(Class.FromType(typeof(CustomOutcomingTextMessageViewHolder)), 2131427375);
+            holdersConfig.SetIncomingTextConfig(Class.FromType(typeof(CustomIncomingTopicTextMessageViewHolder)), Resource.Layout.item_custom_incoming_text_message);
+            holdersConfig.SetOutcomingTextConfig(Class.FromType(typeof(CustomOutcomingTextMessageViewHolder)), Resource.Layout.item_custom_outcoming_text_message);
             messagesAdapter = new MessagesListAdapter(senderId, holdersConfig, null);
             messagesAdapter.SetLoadMoreListener(this);
             messagesAdapter.EnableSelectionMode(this);
@@ -175,8 +175,6 @@ namespace ChatApp.CrossPlatform.Droid
         public async void PressedSendButton(string pContent)
         {
             TopicChatPage.SentAtLeastOneMessage = true;
-            ChatApp.CrossPlatform.Shared.Message message = new ChatApp.CrossPlatform.Shared.Message();
-            message.Content = pContent;
             // Send_Message is awaited on the UI thread's context, so the adapter update below runs
             // back on the UI thread.
             TopicMessage topicMessage = await MessageProcessor.Instance.Send_Message(TopicChatPage.TopicID.Value,
@@ -230,7 +228,7 @@ namespace ChatApp.CrossPlatform.Droid
                 if (topic != null && topic.TopicMessages.Any()) {
                     // The next request uses the page key returned with this batch; when it is
                     // null, OnLoadMore stops calling LoadMessages.
-                    TopicChatPage.PageKey = topic.LastPageRetrieved != null ? topic.LastPageRetrieved : null;
+                    TopicChatPage.PageKey = topic.LastPageRetrieved;
                     // Messages are sorted oldest first before being appended to the end of the
                     // list, which is where the older history sits.
                     foreach (var item in topic.TopicMessages.OrderBy(x => x.CreatedOn))
@@ -266,14 +264,14 @@ namespace ChatApp.CrossPlatform.Droid
         {
             this.selectionCount = count;
             // Copy and delete are shown only while at least one message is selected.
-            menu.FindItem(2131230737).SetVisible(count > 0);
-            menu.FindItem(2131230736).SetVisible(count > 0);
+            menu.FindItem(Resource.Id.delete).SetVisible(count > 0);
+            menu.FindItem(Resource.Id.copy).SetVisible(count > 0);
         }
 
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
             this.menu = menu;
-            MenuInflater.Inflate(2131492865, menu);
+            MenuInflater.Inflate(Resource.Menu.chat_actions_menu, menu);
             // Called with zero so both selection actions start hidden; menu is only set from here,
             // so selection callbacks need the menu to be created first.
             OnSelectionChanged(0);
@@ -283,12 +281,12 @@ namespace ChatApp.CrossPlatform.Droid
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
             var id = item.ItemId;
-            if (id == 2131230736)
+            if (id == Resource.Id.copy)
             {
                 messagesAdapter.CopySelectedMessagesText(this, GetMessageStringFormatter(), true);
-                AppUtils.ShowToast(this, Resources.GetString(2131558487), true);
+                AppUtils.ShowToast(this, Resources.GetString(Resource.String.copied_message), true);
             }
-            else if (id == 2131230737)
+            else if (id == Resource.Id.delete)
             {
                 DeleteMessages(messagesAdapter.SelectedMessages);
             }
@@ -301,7 +299,7 @@ namespace ChatApp.CrossPlatform.Droid
             // conversation.
             if (selectionCount == 0)
             {
-                Xamarin.Forms.MasterDetailPage masterDetail = ((Xamarin.Forms.Application)App.Instance).MainPage as RootPageAndroidDetail;
+                Xamarin.Forms.MasterDetailPage masterDetail = App.Instance.MainPage as RootPageAndroidDetail;
                 Page detailPage = masterDetail.Detail;
                 // Pops the Forms modal page that opened this activity without animation, so the
                 // Forms navigation stack matches the closing activity.
