@@ -55,7 +55,7 @@ namespace ChatApp.CrossPlatform.Integration
         /// Null unless a status-specific failure was recorded. It is not set on success or on
         /// exceptions that are not ApiClientException.
         /// </summary>
-        public System.Nullable<HttpStatusCode> HTTPStatusCode
+        public HttpStatusCode? HTTPStatusCode
         {
             get;
             set;

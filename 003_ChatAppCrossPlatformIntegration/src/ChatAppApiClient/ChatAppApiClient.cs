@@ -60,8 +60,7 @@ namespace ChatApp.CrossPlatform.Integration.ChatAppApiClient
             if (mResponse.IsSuccessStatusCode)
             {
                 // The body is parsed whatever its content type. An empty body yields default(T).
-                var mResponseData = JsonConvert.DeserializeObject<T>(mResponseContent);
-                return mResponseData;
+                return JsonConvert.DeserializeObject<T>(mResponseContent);
             }
 
             throw new ApiClientException(mResponse.StatusCode, mResponseContent);
