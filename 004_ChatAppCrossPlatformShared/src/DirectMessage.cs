@@ -39,7 +39,7 @@ namespace ChatApp.CrossPlatform.Shared
 		/// Resets ValidationErrors on every call. Only empty Content fails, and the message is
 		/// returned through ValidationErrors.
 		/// </summary>
-		public bool IsValidTopic()
+		public bool IsValidDirectMessage()
 		{
 			ValidationErrors = string.Empty;
 

@@ -99,7 +99,7 @@ namespace ChatApp.CrossPlatform.Shared
 			    // Returns 0 for no messages rather than null, so the null check below never fails
 			    // for this getter.
 			    return (DirectMessages == null || DirectMessages.Count <= 0)
-				    ? 0 as int?
+				    ? 0
 				    : DirectMessages.Count(x => x.IsRead == false);
 		    }
 	    }
@@ -108,7 +108,7 @@ namespace ChatApp.CrossPlatform.Shared
 	    {
 		    get
 		    {
-			    return UnreadMessageCount != null && UnreadMessageCount > (0 as int?);
+			    return UnreadMessageCount != null && UnreadMessageCount > 0;
 		    }
 	    }
 

@@ -159,10 +159,7 @@ namespace ChatApp.CrossPlatform.Shared
 				hashWithSaltBytes[hashBytes.Length + i] = saltBytes[i];
 
 			// Convert result into a base64-encoded string.
-			string hashValue = Convert.ToBase64String(hashWithSaltBytes);
-
-			// Return the result.
-			return hashValue;
+			return Convert.ToBase64String(hashWithSaltBytes);
 		}
 
 		/// <summary>

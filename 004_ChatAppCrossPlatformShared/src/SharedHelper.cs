@@ -143,16 +143,12 @@ namespace ChatApp.CrossPlatform.Shared
 
 		public static AlertModel GetAlertSessionEnded()
 		{
-			var alert = new AlertModel
+			return new AlertModel
 			{
 				AlertTitle = "Session Ended",
 				AlertMessage = "Your session has been ended from another device.",
 				AlertCancelButtonText = "OK",
 			};
-
-			return alert;
-
-
 		}
 
 		/// <summary>

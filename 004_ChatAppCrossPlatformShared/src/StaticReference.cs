@@ -60,15 +60,9 @@ namespace ChatApp.CrossPlatform.Shared
 			return apiKey;
 		}
 
-		/// <summary>
-		/// Both assignments give the same value.
-		/// </summary>
 		public static string CHATAPP_API_VERSION()
 		{
-			string apiVersion = "1.02"; //outdated 1.01. use 1.02
-			apiVersion = "1.02";
-
-			return apiVersion;
+			return "1.02"; //outdated 1.01. use 1.02
 		}
 
 

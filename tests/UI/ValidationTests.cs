@@ -9,11 +9,11 @@ namespace ChatApp.Tests.UI
 		public void DirectMessageNeedsContent()
 		{
 			var message = new DirectMessage { Content = "" };
-			Assert.False(message.IsValidTopic());
+			Assert.False(message.IsValidDirectMessage());
 			Assert.Equal("Please enter a message for the recipient", message.ValidationErrors);
 
 			message.Content = "Hello";
-			Assert.True(message.IsValidTopic());
+			Assert.True(message.IsValidDirectMessage());
 			Assert.Empty(message.ValidationErrors);
 		}
 	}
