@@ -51,7 +51,7 @@ namespace ChatApp.CrossPlatform
             }
 
             // Refresh is due once 30 or more whole seconds have passed since the stored time.
-            if (DateTime.Now.ToUnixTimeSeconds() - mLastRefreshDateTime.ToUnixTimeSeconds() >= 30) // DataRefreshRateInSeconds
+            if (DateTime.Now.ToUnixTimeSeconds() - mLastRefreshDateTime.ToUnixTimeSeconds() >= StaticReference.CHATAPP_DATA_REFRESH_INTERVAL_SECONDS)
                 return true;
 
             return false;
