@@ -112,7 +112,9 @@ namespace ChatApp.Tests.Droid
 			while (!condition())
 			{
 				FailOnCrash();
-				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), $"Waited for {what}; printed:\n{output}");
+				if (clock.Elapsed >= TimeSpan.FromSeconds(20))
+					lock (printed)
+						Assert.Fail($"Waited for {what}; printed:\n{output}");
 				Thread.Sleep(50);
 			}
 			FailOnCrash();
