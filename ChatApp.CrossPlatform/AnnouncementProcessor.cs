@@ -58,7 +58,7 @@ namespace ChatApp.CrossPlatform
 						//Check that there are any remote data to sync
 						if (mResponse.Data != null && mResponse.Data.Value != null)
 						{
-							await ReplaceQueue.Enqueue_Async(async () =>
+							await ReplaceQueue.Enqueue(async () =>
 							{
 								//API returned data successfully
 								//Clear local DB everytime you refresh data from the API, this ensures there are no stale data
@@ -72,7 +72,6 @@ namespace ChatApp.CrossPlatform
 									//Once you've deleted outdated local data, safely recreate the Announcements locally
 									await AnnouncementDbContext.InsertAnnouncements(mResponse.Data.Value, pTenantID);
 								}
-								return true;
 							});
 						}
 					}

@@ -50,7 +50,7 @@ namespace ChatApp.CrossPlatform
 
                     if (mResponse.Success)
                     {
-                        await ReplaceQueue.Enqueue_Async(async () =>
+                        await ReplaceQueue.Enqueue(async () =>
                         {
                             // Runs only on success, so a failed or unauthorized call keeps the
                             // existing local threads.
@@ -63,7 +63,6 @@ namespace ChatApp.CrossPlatform
                             {
                                 await DirectMessageDbContext.InsertDirectMessageThreads(mResponse.Data.Value, pTenantID, pIsArchived);
                             }
-                            return true;
                         });
                     }
 

@@ -70,7 +70,7 @@ namespace ChatApp.CrossPlatform
 
                     if (mResponse.Success)
                     {
-                        await ReplaceQueue.Enqueue_Async(async () =>
+                        await ReplaceQueue.Enqueue(async () =>
                         {
                             //Clear table
                             bool mPhoneDbGroupsCleared = await GroupDbContext.DeleteGroups(pTenantID);
@@ -80,7 +80,6 @@ namespace ChatApp.CrossPlatform
                             {
                                 await GroupDbContext.InsertGroups(mResponse.Data.Value, pTenantID);
                             }
-                            return true;
                         });
                     }
 
@@ -116,7 +115,7 @@ namespace ChatApp.CrossPlatform
 
                     if (mResponse.Success)
                     {
-                        await ReplaceQueue.Enqueue_Async(async () =>
+                        await ReplaceQueue.Enqueue(async () =>
                         {
                             //Clear table
                             bool mPhoneDbGroupUsersCleared = await GroupUserDbContext.DeleteGroupUsers(pGroupID);
@@ -126,7 +125,6 @@ namespace ChatApp.CrossPlatform
                             {
                                 await GroupUserDbContext.InsertGroupUsers(mResponse.Data.Value, pGroupID, pTenantID);
                             }
-                            return true;
                         });
                     }
 

@@ -60,7 +60,7 @@ namespace ChatApp.CrossPlatform
 
                     if (mResponse.Success)
                     {
-                        await ReplaceQueue.Enqueue_Async(async () =>
+                        await ReplaceQueue.Enqueue(async () =>
                         {
                             //Clear table
                             bool mPhoneDbTopicsCleared = await TopicDbContext.DeleteTopics(pGroupID, pTenantID, pIsArchived);
@@ -70,7 +70,6 @@ namespace ChatApp.CrossPlatform
                             {
                                 await TopicDbContext.InsertTopics(mResponse.Data.Value, pTenantID);
                             }
-                            return true;
                         });
                     }
 
