@@ -137,6 +137,8 @@ namespace ChatApp.CrossPlatform
         public async Task ReloadData(bool? pSearchTermIsRequired = null)
         {
             List<User> mActiveUsers = await DirectMessageProcessor.Instance.Get_DirectMessageTargets(App.Instance.Tenant.TenantID);
+            if (mActiveUsers == null)
+                mActiveUsers = new List<User>();
             // The current user is filtered out, so selections and comparisons below never include
             // them.
             mActiveUsers = mActiveUsers.Where(x => 
